@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+using Galdalor.CmDownload.Constants;
+using Ionic.Zip;
+
+namespace Galdalor.CmDownload.Utilities
+{
+    public class ZipFiles
+    {
+        /// <summary>
+        /// Replaces the folder's contents with one zip archive of it, and keeps its "log" subfolder
+        /// beside the zip.
+        /// </summary>
+        public static void Zip(string path)
+        {
+            string inputPath = path;
+            path = Path.GetFullPath(path).TrimEnd(Path.DirectorySeparatorChar);
+            var dirInfo = new DirectoryInfo(path);
+            string currentDir = Directory.GetCurrentDirectory();
+            // Builds a path relative to the current directory, such as ".\out\", for adding
+            // entries; the "^" in the pattern is matched as a literal character.
+            string folderPath = path.Replace(currentDir, "");
+            folderPath = folderPath.Replace(@"^\\", "");
+            folderPath = "."+folderPath + "\\";
+            
+            string zipFilePath = Path.Combine(currentDir, inputPath + ".zip");
+            string newZipFilePath = Path.Combine(folderPath, inputPath + ".zip");
+
+            string logFilePath = Path.Combine(currentDir, inputPath+ "_log");
+            string newlogFilePath = Path.Combine(folderPath, "log");
+
+            using (ZipFile zip = new ZipFile())
+            {
+                foreach (System.IO.FileInfo file in dirInfo.GetFiles())
+                    zip.AddFile(folderPath + file.Name);
+                foreach (System.IO.DirectoryInfo subDir in dirInfo.GetDirectories())
+                {
+                    // The log folder is moved out first so it does not go into the archive.
+                    if (subDir.Name.Equals("log"))
+                    {
+                        if(Directory.Exists(logFilePath))
+                            Directory.Delete(logFilePath, true);
+                        subDir.MoveTo(logFilePath);
+                    }
+                    else
+                        zip.AddDirectory(folderPath+subDir.Name, subDir.Name);
+                }
+
+                if (File.Exists(zipFilePath))
+                    File.Delete(zipFilePath);
+
+                // The zip is saved outside the folder because the folder is deleted and recreated
+                // next.
+                zip.Save(zipFilePath);
+
+                Directory.Delete(path, true);
+                Directory.CreateDirectory(path);
+                // The zip and the log folder are then moved back into the emptied folder.
+                File.Move(zipFilePath, newZipFilePath);
+                Directory.Move(logFilePath, newlogFilePath);
+            }
+        }
+    }
+}
