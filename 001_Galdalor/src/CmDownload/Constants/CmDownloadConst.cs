@@ -1,6 +1,5 @@
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using GaldaLor.Framework.Collection;
 
 using Galdalor.CmDownload.Utilities;
 namespace Galdalor.CmDownload.Constants
