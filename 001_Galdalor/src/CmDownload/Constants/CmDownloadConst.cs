@@ -75,7 +75,7 @@ namespace Galdalor.CmDownload.Constants
         /// <summary>
         /// Appended to the system folder to form its log folder.
         /// </summary>
-        public static string LogDirName = @"/logs";
+        public static string LogDirName = @"/log";
         public static string LogFileName = @"\Cmdownload_{0}.log";
 
         public static string ParamFiler = "filer"; 

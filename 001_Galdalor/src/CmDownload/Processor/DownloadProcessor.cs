@@ -49,8 +49,14 @@ namespace Galdalor.CmDownload.Processor
                 if (Options.isHelpVersion)
                     ConsoleWriter.SetLine();
                 // Puts the cursor below all reserved progress rows so later output does not
-                // overwrite them.
-                Console.CursorTop = ConsoleWriter.Line;
+                // overwrite them; a row past the console's buffer is ignored.
+                try
+                {
+                    Console.CursorTop = ConsoleWriter.Line;
+                }
+                catch
+                {
+                }
             }
         }
         /// <summary>

@@ -322,7 +322,8 @@ namespace Galdalor.CmDownload.Processor
         }
 
         /// <summary>
-        /// Copies each content row of set2 into set1, registering its list id first.
+        /// Copies each content row of set2 into set1, registering its list id first, and each asup
+        /// row, so the biz_key of every merged file finds its asup id.
         /// </summary>
         private void AddFilerData(DataSet set1, DataSet set2)
         {
@@ -331,6 +332,8 @@ namespace Galdalor.CmDownload.Processor
                 MergeListID(set1, row);
                 set1.Tables[CmDownloadConst.FieldContent].Rows.Add(row.ItemArray);
             }
+            foreach (DataRow row in set2.Tables["asup"].Rows)
+                set1.Tables["asup"].Rows.Add(row["asup_id"], row["biz_key"]);
 
         }
 

@@ -27,9 +27,14 @@ namespace Galdalor.CmDownload.Utilities
             isTwOpen = true;
         }
 
+        /// <summary>
+        /// A message before InitLogger, while the system's folder is not yet known, goes to the
+        /// console alone.
+        /// </summary>
         public void Write(string logMessage)
         {
-            Log(logMessage);
+            if (isTwOpen)
+                Log(logMessage);
         }
 
         /// <summary>

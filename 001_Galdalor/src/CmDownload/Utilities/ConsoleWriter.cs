@@ -33,8 +33,15 @@ namespace Galdalor.CmDownload.Utilities
 
         public static void SetLine()
         {
-            // A tall buffer keeps rows valid while many rows are handed out.
-            Console.SetBufferSize(200, 10000);
+            // A tall buffer keeps rows valid while many rows are handed out; where the console
+            // cannot resize its buffer (Mono's buffer is the window), rows past it are not shown.
+            try
+            {
+                Console.SetBufferSize(200, 10000);
+            }
+            catch
+            {
+            }
             // Rows start just below the current cursor.
             line = Console.CursorTop;
             line++;
@@ -48,23 +55,31 @@ namespace Galdalor.CmDownload.Utilities
 
         public static void ConsoleWrite(string message, int left, int line, CmLogger Logger=null, bool clearLine = true)
         {
-            if (clearLine)
+            // Console errors, such as a row past the console's buffer, are ignored; the message
+            // still goes to the log.
+            try
             {
-                // Clearing writes a full buffer width of spaces over the row before the new text.
-                string clearString = new string(' ', Console.BufferWidth);
+                if (clearLine)
+                {
+                    // Clearing writes a full buffer width of spaces over the row before the new text.
+                    string clearString = new string(' ', Console.BufferWidth);
+                    lock (consoleWriterLock)
+                    {
+                        Console.SetCursorPosition(0, line);
+                        Console.Write(clearString);
+                    }
+                }
                 lock (consoleWriterLock)
                 {
-                    Console.SetCursorPosition(0, line);
-                    Console.Write(clearString);
+                    Console.SetCursorPosition(left, line);
+                    Console.Write(message);
+                    // The cursor is parked on the row after the last one handed out, not on the
+                    // caller's row.
+                    Console.SetCursorPosition(0, ConsoleWriter.line + 1);
                 }
             }
-            lock (consoleWriterLock)
+            catch
             {
-                Console.SetCursorPosition(left, line);
-                Console.Write(message);
-                // The cursor is parked on the row after the last one handed out, not on the
-                // caller's row.
-                Console.SetCursorPosition(0, ConsoleWriter.line + 1);
             }
             if (Logger != null)
                 Logger.Write(message);
