@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 
 
@@ -8,7 +9,12 @@ namespace Galdalor.ToolUpdater
         internal static void RedirectToUrl(string url)
         {
             // The URL is started through the shell, which opens it in the user's default browser.
-            Process.Start(url);
+            // Mono's shell start does not hand a URL on to xdg-open, so on Unix it is started
+            // through xdg-open directly.
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+                Process.Start("xdg-open", "\"" + url + "\"");
+            else
+                Process.Start(url);
         }
     }
 }
