@@ -4,12 +4,9 @@ using System.Linq;
 using System.Xml.Linq;
 using GaldaLor.ALBENO.Charting.Grapher.Interface;
 using GaldaLor.ALBENO.Charting.Grapher.Types;
-using GaldaLor.ALBENO.Charting.Drawer.Engine;
 using GaldaLor.ALBENO.Charting.Drawer.Interface;
 using GaldaLor.ALBENO.Charting.Grapher.Utils;
-using GaldaLor.ALBENO.Charting.Drawer.Util;
 using GaldaLor.ALBENO.Charting.Drawer.Type;
-using GaldaLor.ALBENO.Charting.Grapher.PerfMgmt.ConfigHandler;
 using System.Text.RegularExpressions;
 
 namespace GaldaLor.ALBENO.Charting.Grapher
@@ -331,7 +328,7 @@ namespace GaldaLor.ALBENO.Charting.Grapher
 
         protected virtual void RemoveDuplicacyOfInstanceName(List<GraphDrawCounterDetail> graphCounters)
         {
-            var duplicacy = graphCounters.Select(e => e.SeriesIdName).Distinct();
+            var duplicacy = graphCounters.Select(e => e.SeriesIdName).Distinct().ToList();
 
             foreach (string item in duplicacy)
             {

@@ -34,7 +34,7 @@ namespace GaldaLor.ALBENO.Charting.Logger
         private static void AddTargetForEachLogFile(string fileName, LoggingConfiguration config, LogLevel level)
         {
             var name = GetSourceName(fileName);
-            var fileTarget = new FileTarget { FileName = fileName, Layout = "${date:format=ddd, dd-MMM-yy HH.mm.ss K}|${level}|${callsite:fileName=true:includeSourcePath=false} - ${message}${newline}${exception}${stacktrace:format=IncludeInnerException}" };
+            var fileTarget = new FileTarget { FileName = fileName, Layout = "${date:format=ddd, dd-MMM-yy HH.mm.ss K}|${level}|${callsite:fileName=true:includeSourcePath=false} - ${message}${newline}${exception}${stacktrace:format=DetailedFlat}" };
             config.AddTarget(name, fileTarget);
             // The rule's logger-name pattern is the file name without extension, so each file only
             // receives output from the logger of that same name; two paths with the same base name

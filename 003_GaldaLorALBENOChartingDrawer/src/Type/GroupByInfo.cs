@@ -1,6 +1,3 @@
-using GaldaLor.ALBENO.Charting.Drawer.Common;
-using GaldaLor.ALBENO.Charting.Drawer.Exceptions;
-using GaldaLor.ALBENO.Charting.Drawer.Helper;
 using GaldaLor.ALBENO.Charting.Drawer.Interface;
 using GaldaLor.ALBENO.Charting.Logger;
 using System;
