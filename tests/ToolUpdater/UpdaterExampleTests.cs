@@ -10,53 +10,59 @@ using Xunit;
 namespace GaldaLor.Tests.ToolUpdater
 {
     /// <summary>
-    /// Runs the updater example (examples/UpdaterExample, file version 1.5.0.0) as a process
-    /// against its update description, served on 127.0.0.1, with the xdg-open stand-in on PATH.
+    /// Serves the example's folder, with its update description, on 127.0.0.1 through Python's
+    /// http.server.
     /// </summary>
-    public class UpdaterExampleTests : IDisposable
+    public class DescriptionServer : IDisposable
     {
-        private readonly HttpListener listener = new HttpListener();
-        private readonly string descriptionUrl;
+        public readonly string DescriptionUrl;
+        private readonly Process server;
 
-        public UpdaterExampleTests()
+        public DescriptionServer()
         {
             var socket = new TcpListener(IPAddress.Loopback, 0);
             socket.Start();
             int port = ((IPEndPoint)socket.LocalEndpoint).Port;
             socket.Stop();
-            descriptionUrl = string.Format("http://127.0.0.1:{0}/update.xml", port);
-            listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
-            listener.Start();
-            byte[] description = File.ReadAllBytes(Path.Combine(AsupServiceFixture.RepositoryRoot, "examples", "UpdaterExample", "update.xml"));
-            new Thread(() =>
+            DescriptionUrl = string.Format("http://127.0.0.1:{0}/update.xml", port);
+            server = Process.Start(new ProcessStartInfo("python3", string.Format("-m http.server --bind 127.0.0.1 {0}", port))
             {
-                while (listener.IsListening)
+                UseShellExecute = false,
+                RedirectStandardError = true,
+                WorkingDirectory = Path.Combine(AsupServiceFixture.RepositoryRoot, "examples", "UpdaterExample")
+            });
+            for (int i = 0; i < 100; i++)
+            {
+                try
                 {
-                    try
-                    {
-                        HttpListenerContext context = listener.GetContext();
-                        if (context.Request.Url.AbsolutePath == "/update.xml")
-                        {
-                            context.Response.ContentLength64 = description.Length;
-                            context.Response.OutputStream.Write(description, 0, description.Length);
-                        }
-                        else
-                            context.Response.StatusCode = 404;
-                        context.Response.Close();
-                    }
-                    catch (HttpListenerException)
-                    {
-                    }
-                    catch (ObjectDisposedException)
-                    {
-                    }
+                    using (new TcpClient("127.0.0.1", port))
+                        break;
                 }
-            }) { IsBackground = true }.Start();
+                catch (SocketException)
+                {
+                    Thread.Sleep(100);
+                }
+            }
         }
 
         public void Dispose()
         {
-            listener.Close();
+            server.Kill();
+            server.WaitForExit();
+        }
+    }
+
+    /// <summary>
+    /// Runs the updater example (examples/UpdaterExample, file version 1.5.0.0) as a process
+    /// against its update description, with the xdg-open stand-in on PATH.
+    /// </summary>
+    public class UpdaterExampleTests : IClassFixture<DescriptionServer>
+    {
+        private readonly string descriptionUrl;
+
+        public UpdaterExampleTests(DescriptionServer server)
+        {
+            descriptionUrl = server.DescriptionUrl;
         }
 
         private static string Run(string applicationId, string url)
