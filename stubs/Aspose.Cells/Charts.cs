@@ -195,6 +195,7 @@ namespace Aspose.Cells.Charts
 
             var groups = new Dictionary<string, ExcelChart> { { mainType + "/False", main } };
             ExcelChart secondary = null;
+            int position = 0;
             foreach (Series series in NSeries)
             {
                 string key = series.Type + "/" + series.PlotOnSecondAxis;
@@ -208,7 +209,7 @@ namespace Aspose.Cells.Charts
                 string category = series.PlotOnSecondAxis && NSeries.SecondCatergoryData != null ? NSeries.SecondCatergoryData : NSeries.CategoryData;
                 ExcelChartSerie serie = groups[key].Series.Add(series.Values, series.XValues ?? category);
                 serie.Header = series.Name;
-                System.Drawing.Color color = Palette[(groups[key].Series.Count - 1 + groups.Count - 1) % Palette.Length];
+                System.Drawing.Color color = Palette[position++ % Palette.Length];
                 if (series.Type == ChartType.AreaStacked)
                     serie.Fill.Color = series.Area.ForegroundColor.IsEmpty ? color : series.Area.ForegroundColor;
                 else

@@ -99,9 +99,10 @@ namespace Aspose.Cells
         /// </summary>
         public int Add(SheetType type)
         {
-            string name = "Sheet" + (sheets.Count + 1);
-            for (int i = sheets.Count + 1; this[name] != null; i++)
-                name = "Sheet" + i;
+            int number = sheets.Count + 1;
+            while (this["Sheet" + number] != null)
+                number++;
+            string name = "Sheet" + number;
             ExcelWorksheet sheet = type == SheetType.Chart ? null : workbook.Package.Workbook.Worksheets.Add(name);
             sheets.Add(new Worksheet(workbook, sheet, type, name));
             return sheets.Count - 1;
