@@ -130,11 +130,12 @@ namespace GaldaLor.Framework.Threading
         private void RunAllInitialTasks()
         {
             Monitor.Enter(maxParallelThread);
-            // The first batch is the smaller of the cap and totalNumberOfThreads. Example: cap 4
-            // and total 2 start 2.
+            // The first batch is the smallest of the cap, totalNumberOfThreads and the queue.
+            // Example: cap 4 and total 2 start 2.
             int numberOfTasks = maxParallelThread.Count > totalNumberOfThreads ? totalNumberOfThreads : maxParallelThread.Count;
-            Monitor.Exit(maxParallelThread);
+            numberOfTasks = Math.Min(numberOfTasks, threadQueue.Count);
             CreateAndRunMultipleTasks(numberOfTasks);
+            Monitor.Exit(maxParallelThread);
         }
 
         /// <summary>
@@ -181,14 +182,17 @@ namespace GaldaLor.Framework.Threading
             else
             {
                 List<Task<TResultParent>> tasksList = new List<Task<TResultParent>>();
-                foreach (Task<TResultParent> task in parentTasks)
+                lock (maxParallelThread)
                 {
-                    // Only unfinished states are counted as running, so finished, faulted and
-                    // cancelled tasks free their slots.
-                    if (task.Status == TaskStatus.Running || task.Status == TaskStatus.Created || task.Status == TaskStatus.WaitingForActivation ||
-                        task.Status== TaskStatus.WaitingForChildrenToComplete ||  task.Status==TaskStatus.WaitingToRun)
+                    foreach (Task<TResultParent> task in parentTasks)
                     {
-                        tasksList.Add(task);
+                        // Only unfinished states are counted as running, so finished, faulted and
+                        // cancelled tasks free their slots.
+                        if (task.Status == TaskStatus.Running || task.Status == TaskStatus.Created || task.Status == TaskStatus.WaitingForActivation ||
+                            task.Status== TaskStatus.WaitingForChildrenToComplete ||  task.Status==TaskStatus.WaitingToRun)
+                        {
+                            tasksList.Add(task);
+                        }
                     }
                 }
                 // This log line runs on every poll, including each pass of the AddToQueue loop.
@@ -239,16 +243,20 @@ namespace GaldaLor.Framework.Threading
             while (threadQueue.Count > 0)
             {
                 Task<TResultParent>[] currentTasks = GetAllRunningTask();
+                // Every free slot gets a queued item, which keeps the running count at the cap;
+                // the lock keeps AddToQueue on another thread out meanwhile. A task that ends
+                // after the tasks above were taken is among them, so the wait below ends for it.
+                lock (maxParallelThread)
+                {
+                    CreateAndRunMultipleTasks(GetNumberOfTasksToRun());
+                }
                 
                 // There is no null guard here, so a first batch of zero makes WaitAny throw
                 // ArgumentNullException.
-                int index = Task.WaitAny(currentTasks);
-                // Each finished task lets exactly one queued item start, which keeps the running
-                // count at the cap.
-                TInput inputItem = threadQueue.Dequeue();
-                ThreadAction<TInput, TResultParent> methodToRun = this.methodsToExecute.Dequeue();
-                parentTasks.Add(CreateAndRunSingleTask(inputItem, methodToRun));
-
+                if (threadQueue.Count > 0)
+                {
+                    int index = Task.WaitAny(currentTasks);
+                }
             }
         }
 
@@ -285,15 +293,27 @@ namespace GaldaLor.Framework.Threading
             }
             else
             {
-                InsertIntoQueue(queueThreadInputs, queueActionMethods);
-                // Busy-waits, with no sleep, until every added item is dequeued and started.
-                while (threadQueue.Count > 0)
+                lock (maxParallelThread)
+                {
+                    InsertIntoQueue(queueThreadInputs, queueActionMethods);
+                }
+                // Runs until every added item is started, waiting for a running task while no slot
+                // is free. Before any start the items stay queued for StartThreads.
+                while (threadQueue.Count > 0 && parentTasks.Count > 0)
                 {
                     // Loop to check if there is free thread for running. 
-                    int noOfTasks = GetNumberOfTasksToRun();
-                    if (noOfTasks > 0 && parentTasks.Count > 0)
+                    int noOfTasks;
+                    lock (maxParallelThread)
                     {
-                        CreateAndRunMultipleTasks(noOfTasks);
+                        noOfTasks = GetNumberOfTasksToRun();
+                        if (noOfTasks > 0 && parentTasks.Count > 0)
+                        {
+                            CreateAndRunMultipleTasks(noOfTasks);
+                        }
+                    }
+                    if (noOfTasks <= 0)
+                    {
+                        WaitAnyThread();
                     }
                 }
                 return this.ThreadQueue;
@@ -316,8 +336,14 @@ namespace GaldaLor.Framework.Threading
         /// </summary>
         public void WaitAllThread()
         {
-            // If any task faulted, this throws AggregateException holding the task exceptions.
-            Task.WaitAll(GetAllRunningTask());
+            // Finished tasks are waited on too, so if any task faulted, even before this call,
+            // this throws AggregateException holding the task exceptions.
+            Task<TResultParent>[] allTasks;
+            lock (maxParallelThread)
+            {
+                allTasks = parentTasks.ToArray();
+            }
+            Task.WaitAll(allTasks);
         }
         #endregion 
     }

@@ -121,29 +121,20 @@ namespace GaldaLor.Framework.Threading
             while (threadQueue.Count > 0)
             {
                 Task<TResultParent>[] currentTasks = GetAllRunningTask();
+                // Every free slot gets a queued item, and one item starts when nothing was started
+                // yet; the lock keeps AddToQueue on another thread out meanwhile.
+                lock (maxParallelThread)
+                {
+                    CreateAndRunMultipleTasksTokens(currentTasks == null ? 1 : GetNumberOfTasksToRun());
+                }
                 // GetAllRunningTask returns null only when no task was ever added, for example
                 // when the first batch size was zero.
-                if (currentTasks != null)
+                if (currentTasks != null && threadQueue.Count > 0)
                 {
-                    // Blocks until any running task ends, so at most one new task is added for
-                    // each one that finishes.
+                    // Blocks until any task that was running before the slots were counted ends,
+                    // so a slot freed meanwhile is filled on the next pass.
                     int index = Task.WaitAny(currentTasks);
                 }
-                TInput inputItem = threadQueue.Dequeue();
-                ThreadActionCancelToken<TInput, TResultParent> methodToRun = methodsToExecuteToken.Dequeue();
-                if (IsSingleCancel)
-                {
-                    // First() peeks without removing, so the shared token stays available for
-                    // every later job.
-                    parentTasks.Add(CreateAndRunSingleTask(inputItem, methodToRun, cancellationTokenQueue.First()));
-                }
-                else
-                {
-                    // With one token per job, the three queues are dequeued in step so input,
-                    // method and token stay paired by position.
-                    parentTasks.Add(CreateAndRunSingleTask(inputItem, methodToRun,cancellationTokenQueue.Dequeue()));
-                }
-                
             }
         }
 
@@ -196,16 +187,27 @@ namespace GaldaLor.Framework.Threading
             }
             else
             {
-                InsertIntoQueue(queueThreadInputs, queueActionMethods, cancellationTokens);
-                while (threadQueue.Count > 0)
+                lock (maxParallelThread)
+                {
+                    InsertIntoQueue(queueThreadInputs, queueActionMethods, cancellationTokens);
+                }
+                // Runs until every added item is started, waiting for a running task while no slot
+                // is free. Before any start the items stay queued for StartThreads.
+                while (threadQueue.Count > 0 && parentTasks.Count > 0)
                 {
                     // Loop to check if there is free thread for running. 
-                    int noOfTasks = GetNumberOfTasksToRun();
-                    // Requiring parentTasks.Count > 0 means items added before any start are never
-                    // run, and this loop then spins without end.
-                    if (noOfTasks > 0 && parentTasks.Count > 0)
+                    int noOfTasks;
+                    lock (maxParallelThread)
                     {
-                        CreateAndRunMultipleTasksTokens(noOfTasks);
+                        noOfTasks = GetNumberOfTasksToRun();
+                        if (noOfTasks > 0 && parentTasks.Count > 0)
+                        {
+                            CreateAndRunMultipleTasksTokens(noOfTasks);
+                        }
+                    }
+                    if (noOfTasks <= 0)
+                    {
+                        WaitAnyThread();
                     }
                 }
                 return this.ThreadQueue;
@@ -221,14 +223,25 @@ namespace GaldaLor.Framework.Threading
             {
                 // default(CancellationToken) can never be cancelled, and this overload also
                 // switches the manager to shared-token mode.
-                InsertIntoQueue(queueThreadInputs, queueActionMethods, default(CancellationToken));
-                while (threadQueue.Count > 0)
+                lock (maxParallelThread)
+                {
+                    InsertIntoQueue(queueThreadInputs, queueActionMethods, default(CancellationToken));
+                }
+                while (threadQueue.Count > 0 && parentTasks.Count > 0)
                 {
                     // Loop to check if there is free thread for running. 
-                    int noOfTasks = GetNumberOfTasksToRun();
-                    if (noOfTasks > 0 && parentTasks.Count > 0)
+                    int noOfTasks;
+                    lock (maxParallelThread)
                     {
-                        CreateAndRunMultipleTasksTokens(noOfTasks);
+                        noOfTasks = GetNumberOfTasksToRun();
+                        if (noOfTasks > 0 && parentTasks.Count > 0)
+                        {
+                            CreateAndRunMultipleTasksTokens(noOfTasks);
+                        }
+                    }
+                    if (noOfTasks <= 0)
+                    {
+                        WaitAnyThread();
                     }
                 }
                 return this.ThreadQueue;
@@ -260,11 +273,17 @@ namespace GaldaLor.Framework.Threading
         {
             try
             {
-                // A cancelled task inside WaitAll usually surfaces as AggregateException, which
-                // this catch does not handle.
-                Task.WaitAll(GetAllRunningTask());
+                // Finished tasks are waited on too, so a task that faulted before this call still
+                // makes WaitAll throw. Cancelled tasks surface as AggregateException, which is
+                // handled below when it holds cancellations alone.
+                Task<TResultParent>[] allTasks;
+                lock (maxParallelThread)
+                {
+                    allTasks = parentTasks.ToArray();
+                }
+                Task.WaitAll(allTasks);
             }
-            catch(OperationCanceledException exception)
+            catch(AggregateException exception) when (exception.InnerExceptions.All(inner => inner is OperationCanceledException))
             {
                 logger.Debug(ThreadManagerConstants.TaskCancelled + exception.Message);
             }
@@ -361,11 +380,12 @@ namespace GaldaLor.Framework.Threading
         private void RunAllInitialTasks()
         {
             Monitor.Enter(maxParallelThread);
-            // Takes the smaller of the parallel cap and the total. Example: cap 8 and total 3
-            // start 3 tasks.
+            // Takes the smallest of the parallel cap, the total and the queue. Example: cap 8 and
+            // total 3 start 3 tasks.
             int numberOfTasks = maxParallelThread.Count > totalNumberOfThreads ? totalNumberOfThreads : maxParallelThread.Count;
-            Monitor.Exit(maxParallelThread);
+            numberOfTasks = Math.Min(numberOfTasks, threadQueue.Count);
             CreateAndRunMultipleTasksTokens(numberOfTasks);
+            Monitor.Exit(maxParallelThread);
         }
 
         /// <summary>
@@ -380,10 +400,14 @@ namespace GaldaLor.Framework.Threading
                 ThreadActionCancelToken<TInput, TResultParent> methodsToExecute = methodsToExecuteToken.Dequeue();
                 if (IsSingleCancel )
                 {
+                    // First() peeks without removing, so the shared token stays available for
+                    // every later job.
                     parentTasks.Add(CreateAndRunSingleTask(threadArgument, methodsToExecute,cancellationTokenQueue.First()));
                 }
                 else
                 {
+                    // With one token per job, the three queues are dequeued in step so input,
+                    // method and token stay paired by position.
                     parentTasks.Add(CreateAndRunSingleTask(threadArgument, methodsToExecute, cancellationTokenQueue.Dequeue()));
                 }
                 
@@ -407,8 +431,15 @@ namespace GaldaLor.Framework.Threading
                 returnTask = new Task<TResultParent>(() => methodsToExecute(threadArgument,cancel),cancel);
             }
             // Start is called separately so the creation options apply before the task is
-            // scheduled.
-            returnTask.Start();
+            // scheduled. A task whose token is already cancelled has ended as Canceled, so Start
+            // throws and the task is kept as it is.
+            try
+            {
+                returnTask.Start();
+            }
+            catch (InvalidOperationException) when (cancel.IsCancellationRequested)
+            {
+            }
             return returnTask;
         }
 
@@ -420,14 +451,17 @@ namespace GaldaLor.Framework.Threading
             }
             else {
                 List<Task<TResultParent>> tasksList = new List<Task<TResultParent>>();
-                foreach (Task<TResultParent> task in parentTasks)
+                lock (maxParallelThread)
                 {
-                    // Only unfinished states are kept; RanToCompletion, Faulted and Canceled tasks
-                    // drop out, so the result is the set of live tasks.
-                    if (task.Status == TaskStatus.Running || task.Status == TaskStatus.Created || task.Status == TaskStatus.WaitingForActivation
-                        || task.Status == TaskStatus.WaitingForChildrenToComplete || task.Status == TaskStatus.WaitingToRun)
+                    foreach (Task<TResultParent> task in parentTasks)
                     {
-                        tasksList.Add(task);
+                        // Only unfinished states are kept; RanToCompletion, Faulted and Canceled tasks
+                        // drop out, so the result is the set of live tasks.
+                        if (task.Status == TaskStatus.Running || task.Status == TaskStatus.Created || task.Status == TaskStatus.WaitingForActivation
+                            || task.Status == TaskStatus.WaitingForChildrenToComplete || task.Status == TaskStatus.WaitingToRun)
+                        {
+                            tasksList.Add(task);
+                        }
                     }
                 }
                 return tasksList.ToArray();
