@@ -31,6 +31,9 @@ namespace GaldaLor.Tests.CmDownload
             Assert.Equal("system_id", Options.Field);
             Assert.Equal("0000012345,0000000678", Options.Params);
 
+            Options.SetAllOptions(new[] { "-filer", "12345,,678," });
+            Assert.Equal("0000012345,0000000678", Options.Params);
+
             Options.SetAllOptions(new[] { "-filer", "filer1" });
             Assert.Equal("hostname", Options.Field);
             Assert.Equal("filer1", Options.Params);

@@ -72,6 +72,7 @@ namespace Galdalor.CmDownload.Processor
             catch (Exception ex)
             {
                 ConsoleWriter.ConsoleWrite(ex.Message, 0, line, logger, true);
+                logger.CloseLog();
                 return false;
             }
 

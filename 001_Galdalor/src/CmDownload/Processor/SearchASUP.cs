@@ -158,9 +158,9 @@ namespace Galdalor.CmDownload.Processor
             if (retrysearch)
                 throw new ApplicationException(string.Format("Not able to search and download the {0} file  for {1} from {2} to {3}", fileType, hostOrSerial, startDate, endDate));
 
-            // A missing content table means nothing was found; this also follows from a truncated
-            // one-day search, whose null result fails on this line.
-            if (filerData.Tables[CmDownloadConst.FieldContent] == null)
+            // A missing content table means nothing was found, as does the null result of a
+            // truncated search that cannot be split.
+            if (filerData == null || filerData.Tables[CmDownloadConst.FieldContent] == null)
                 throw new Exception(string.Format("No Asup Found for {0} files for {1} from {2} to {3}", fileType, hostOrSerial, startDate, endDate));
 
             // Host name and serial come from the first system row and are used for folder names

@@ -106,7 +106,7 @@ namespace Galdalor.CmDownload.Utilities
                     if (IsDigitsOnly(test))
                     {
                         Options.Field = CmDownloadConst.FieldSysId;
-                        string[] vals = val.Split(',');
+                        string[] vals = val.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                         val = string.Empty;
                         Boolean flag = false;
                         foreach (string s in vals)
@@ -214,8 +214,8 @@ namespace Galdalor.CmDownload.Utilities
             // Empty or missing values become null so callers can test with one null check.
             if (str== null || str.Equals(string.Empty))
                 return null;
-            // Only leading commas are removed; a trailing comma still produces an empty entry
-            // after splitting.
+            // Only leading commas are removed; empty entries of a list are dropped when it is
+            // split.
             str = str.TrimStart(',');
             return str;
         }

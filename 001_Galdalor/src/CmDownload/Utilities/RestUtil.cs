@@ -86,7 +86,7 @@ namespace Galdalor.CmDownload.Utilities
             // earlier downloads by this instance.
             sw.Start();
             int bytesProcessed = 0;
-            int totalDataProcessed = 0;
+            long totalDataProcessed = 0;
             bool retryDownload = true;
             int retry = 0;
             HttpWebRequest request = null;

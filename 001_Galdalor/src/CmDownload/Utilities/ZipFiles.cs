@@ -13,20 +13,21 @@ namespace Galdalor.CmDownload.Utilities
         /// </summary>
         public static void Zip(string path)
         {
-            string inputPath = path;
             path = Path.GetFullPath(path).TrimEnd(Path.DirectorySeparatorChar);
             var dirInfo = new DirectoryInfo(path);
             string currentDir = Directory.GetCurrentDirectory();
             // Builds a path relative to the current directory, such as ".\out\", for adding
-            // entries; the "^" in the pattern is matched as a literal character.
-            string folderPath = path.Replace(currentDir, "");
+            // entries, or keeps the full path of a folder outside it; the "^" in the pattern is
+            // matched as a literal character.
+            string folderPath = path.StartsWith(currentDir + Path.DirectorySeparatorChar) ? "." + path.Substring(currentDir.Length) : path;
             folderPath = folderPath.Replace(@"^\\", "");
-            folderPath = "."+folderPath + "\\";
+            folderPath = folderPath + "\\";
             
-            string zipFilePath = Path.Combine(currentDir, inputPath + ".zip");
-            string newZipFilePath = Path.Combine(folderPath, inputPath + ".zip");
+            // The zip and the log folder wait beside the folder, named after it.
+            string zipFilePath = path + ".zip";
+            string newZipFilePath = Path.Combine(folderPath, dirInfo.Name + ".zip");
 
-            string logFilePath = Path.Combine(currentDir, inputPath+ "_log");
+            string logFilePath = path + "_log";
             string newlogFilePath = Path.Combine(folderPath, "log");
 
             using (ZipFile zip = new ZipFile())
@@ -55,9 +56,11 @@ namespace Galdalor.CmDownload.Utilities
 
                 Directory.Delete(path, true);
                 Directory.CreateDirectory(path);
-                // The zip and the log folder are then moved back into the emptied folder.
+                // The zip and the log folder, if there was one, are then moved back into the
+                // emptied folder.
                 File.Move(zipFilePath, newZipFilePath);
-                Directory.Move(logFilePath, newlogFilePath);
+                if (Directory.Exists(logFilePath))
+                    Directory.Move(logFilePath, newlogFilePath);
             }
         }
     }
