@@ -35,10 +35,8 @@ namespace GaldaLor.ALBENO.Charting
 
             GraphFactory graphFactory = new GraphFactory(rootNode);
             List<Graphable> graphObjects = graphFactory.GetGraphObjects(dataReader, datafilePath);
-            // The factory returns graphers in document order; reversing makes the last configured
-            // graph draw first, so any sheet order that depends on draw order comes out inverted
-            // relative to the config.
-            graphObjects.Reverse();
+            // The factory returns graphers in document order, and each drawn sheet is added at the
+            // end, so the chart sheets follow the config's order.
             foreach (Graphable grapher in graphObjects)
             {
                 grapher.DrawGraph();

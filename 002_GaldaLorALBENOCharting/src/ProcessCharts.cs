@@ -44,14 +44,16 @@ namespace GaldaLor.ALBENO.Charting
 
                 if (!string.IsNullOrEmpty(logo))
                 {
-                    // The extension check is case-sensitive and anchored at the end, so logo.PNG
-                    // or a path with a trailing space is rejected.
-                    Regex regex = new Regex(@"(.*?)\.(jpg|jpeg|png|gif|bmp)$");
+                    // The extension check ignores case and is anchored at the end, so a path with a
+                    // trailing space is rejected.
+                    Regex regex = new Regex(@"(.*?)\.(jpg|jpeg|png|gif|bmp)$", RegexOptions.IgnoreCase);
                     // A logo that fails the pattern or does not exist is dropped silently rather
-                    // than failing the run. An empty logo argument leaves the previous static path
-                    // unchanged.
+                    // than failing the run. An empty logo argument clears the path of an earlier
+                    // call.
                     ChartConstants.LogoImagePath = (regex.IsMatch(logo) && File.Exists(logo)) ? logo : string.Empty;
                 }   
+                else
+                    ChartConstants.LogoImagePath = string.Empty;
                 
                 ChartXMLProcessing processXML = new ChartXMLProcessing();
                 processXML.AccessDataFileDrawCharts(excelPath, xml);

@@ -272,8 +272,10 @@ namespace GaldaLor.ALBENO.Charting.Drawer
 				{
 					if (CanRemoveSheet(visibleSheetsCount, name))
 					{
+						// Only a visible sheet lowers the count of visible sheets.
+						if (workBook.Worksheets[name].IsVisible)
+							visibleSheetsCount--;
 						workBook.Worksheets.RemoveAt(name);
-						visibleSheetsCount--;
 					}
 				}
 				catch (Exception e)

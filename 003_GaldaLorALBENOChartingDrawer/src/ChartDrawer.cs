@@ -99,15 +99,17 @@ namespace GaldaLor.ALBENO.Charting.Drawer
 
         public virtual void InsertLogo(Worksheet workSheet, string logoImagePath)
         {
-            FileStream stream = new FileStream(logoImagePath, FileMode.Open, FileAccess.Read);
-            var logo = Image.FromStream(stream);
-            // Sets a taller target height for images over 1000 px high. The scale arguments are
-            // integer divisions of these targets by the image size.
-            int yPos = (logo.Height > 1000 ? 4500 : 3500);
-
-            if (workSheet.Charts.Count > 0)
+            using (FileStream stream = new FileStream(logoImagePath, FileMode.Open, FileAccess.Read))
+            using (var logo = Image.FromStream(stream))
             {
-                workSheet.Charts[0].Shapes.AddPictureInChart(50, 50, stream, 7000 / logo.Width, yPos / logo.Height);
+                // Sets a taller target height for images over 1000 px high. The scale arguments are
+                // integer divisions of these targets by the image size.
+                int yPos = (logo.Height > 1000 ? 4500 : 3500);
+
+                if (workSheet.Charts.Count > 0)
+                {
+                    workSheet.Charts[0].Shapes.AddPictureInChart(50, 50, stream, 7000 / logo.Width, yPos / logo.Height);
+                }
             }
         }
 
@@ -115,8 +117,8 @@ namespace GaldaLor.ALBENO.Charting.Drawer
         {
             string resultantWorkSheetName = workSheetName;
             // The duplicate key is the lower-cased first 25 characters when the name is longer
-            // than 25, and the full name as given otherwise.
-            string workSheetKey = workSheetName.Length > 25 ? workSheetName.ToLower().Substring(0, 25) : workSheetName;
+            // than 25, and the lower-cased full name otherwise, as sheet names ignore case.
+            string workSheetKey = workSheetName.Length > 25 ? workSheetName.ToLower().Substring(0, 25) : workSheetName.ToLower();
 
             // Keeps results within Excel's 31-character sheet-name limit. The first use keeps the
             // name (or truncates it to 27 + "..."), and repeats become the first 25 characters +

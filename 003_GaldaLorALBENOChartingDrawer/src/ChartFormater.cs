@@ -131,6 +131,7 @@ namespace GaldaLor.ALBENO.Charting.Drawer {
 
     private void FormatLineChartCategoryAxis(Chart chart, GraphDrawDetail detail) {
       chart.CategoryAxis.IsAutomaticMajorUnit = true;
+      chart.SecondCategoryAxis.IsAutomaticMajorUnit = true;
       chart.CategoryAxis.BaseUnitScale = TimeUnit.Days;
       chart.CategoryAxis.MajorUnitScale = TimeUnit.Days;
 
@@ -162,9 +163,6 @@ namespace GaldaLor.ALBENO.Charting.Drawer {
       chart.CategoryAxis.MajorGridLines.Style = LineType.Dash;
       chart.CategoryAxis.MajorGridLines.WeightPt = 0.25;
 
-      // This turns automatic major unit back on for the second axis, after the branch above may
-      // have set a fixed unit.
-      chart.SecondCategoryAxis.IsAutomaticMajorUnit = true;
       chart.SecondCategoryAxis.BaseUnitScale = TimeUnit.Days;
       chart.SecondCategoryAxis.MajorUnitScale = TimeUnit.Days;
       chart.SecondCategoryAxis.MajorTickMark = TickMarkType.Outside;

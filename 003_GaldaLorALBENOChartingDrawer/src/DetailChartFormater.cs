@@ -60,11 +60,11 @@ namespace GaldaLor.ALBENO.Charting.Drawer {
       chart.CategoryAxis.TickLabels.NumberFormat = "ddd d mmm hh:mm";
       chart.CategoryAxis.CategoryType = CategoryType.CategoryScale;
       // CategoryMajorUnit is cast to int, so a fraction is truncated, e.g. 2.7 gives a spacing of
-      // 2. A zero unit falls back to 1 so every category keeps a tick.
+      // 2. A unit under 1 falls back to 1 so every category keeps a tick.
       chart.CategoryAxis.TickMarkSpacing =
-        detail.CategoryMajorUnit == 0 ? 1 : (int) detail.CategoryMajorUnit;
+        detail.CategoryMajorUnit < 1 ? 1 : (int) detail.CategoryMajorUnit;
       chart.CategoryAxis.TickLabelSpacing =
-        detail.CategoryMajorUnit == 0 ? 1 : (int) detail.CategoryMajorUnit;
+        detail.CategoryMajorUnit < 1 ? 1 : (int) detail.CategoryMajorUnit;
       chart.CategoryAxis.MajorTickMark = TickMarkType.Outside;
       chart.CategoryAxis.MajorGridLines.IsVisible = true;
       chart.CategoryAxis.MajorGridLines.Color = Color.Gray;
@@ -74,15 +74,16 @@ namespace GaldaLor.ALBENO.Charting.Drawer {
       chart.SecondCategoryAxis.CategoryType = CategoryType.CategoryScale;
       chart.SecondCategoryAxis.MajorTickMark = TickMarkType.Outside;
       chart.SecondCategoryAxis.TickMarkSpacing =
-        detail.CategoryMajorUnit == 0 ? 1 : (int) detail.CategoryMajorUnit;
+        detail.CategoryMajorUnit < 1 ? 1 : (int) detail.CategoryMajorUnit;
       chart.SecondCategoryAxis.TickLabelSpacing =
-        detail.CategoryMajorUnit == 0 ? 1 : (int) detail.CategoryMajorUnit;
+        detail.CategoryMajorUnit < 1 ? 1 : (int) detail.CategoryMajorUnit;
     }
 
     private void FormatAreaStackedCategoryAxis(Chart chart, GraphDrawDetail detail) { }
 
     private void FormatLineChartCategoryAxis(Chart chart, GraphDrawDetail detail) {
       chart.CategoryAxis.IsAutomaticMajorUnit = true;
+      chart.SecondCategoryAxis.IsAutomaticMajorUnit = true;
       chart.CategoryAxis.CategoryType = CategoryType.TimeScale;
       chart.CategoryAxis.BaseUnitScale = TimeUnit.Days;
       chart.CategoryAxis.MajorUnitScale = TimeUnit.Days;
@@ -111,7 +112,6 @@ namespace GaldaLor.ALBENO.Charting.Drawer {
       chart.CategoryAxis.MajorGridLines.Style = LineType.Dash;
       chart.CategoryAxis.MajorGridLines.WeightPt = 0.25;
 
-      chart.SecondCategoryAxis.IsAutomaticMajorUnit = true;
       chart.SecondCategoryAxis.BaseUnitScale = TimeUnit.Days;
       chart.SecondCategoryAxis.MajorUnitScale = TimeUnit.Days;
       chart.SecondCategoryAxis.MajorTickMark = TickMarkType.Outside;

@@ -63,6 +63,8 @@ namespace GaldaLor.Tests.Charting
                 Overview("Plain", "", "system:latency=\"Latency\""));
             var charts = run.Charts();
 
+            // The chart sheets follow the config's order.
+            Assert.Equal(new[] { "AllReads", "ReadsKept", "TopRead", "WritesFirst", "Scrubbed", "Plain" }, run.SheetNames().Skip(4));
             // The digits-only instance 123 is never drawn; remove-series drops the all-zero vol2.
             Assert.Equal(new[] { "vol0", "vol1", "vol2" }, SeriesNames(charts["AllReads"]));
             Assert.Equal(new[] { "vol0", "vol1" }, SeriesNames(charts["ReadsKept"]));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using GaldaLor.ALBENO.Charting.ChartsEntity;
@@ -10,6 +11,7 @@ using GaldaLor.ALBENO.Charting.Factory;
 using GaldaLor.ALBENO.Charting.Grapher;
 using GaldaLor.ALBENO.Charting.Grapher.Utils;
 using GaldaLor.ALBENO.Charting.Utilities;
+using OfficeOpenXml;
 using Xunit;
 
 namespace GaldaLor.Tests.Charting
@@ -20,8 +22,9 @@ namespace GaldaLor.Tests.Charting
         public void KnownUserAndConstituentPrefixesAreDeclaredOnTheConfigRoot()
         {
             string xml = NamespaceManager.AddNameSpaceAndLoadXml(
-                "<config title=\"t\" xmlns:custom=\"urn:own\"><g system:cpu=\"1\" custom:a=\"2\" lun:constituent:ops=\"3\"/></config>");
+                "<config title=\"t\" xmlns:custom=\"urn:own\"><g system:cpu=\"1\" custom:a=\"2\" lun:constituent:ops=\"3\"/><h xmlns:inner=\"urn:in\" inner:b=\"4\"/></config>");
             XElement g = XElement.Parse(xml).Element("g");
+            Assert.Equal("4", XElement.Parse(xml).Element("h").Attribute(XName.Get("b", "http://www.w3.org/TR/html4/inner")).Value);
 
             Assert.Equal("1", g.Attribute(XName.Get("cpu", "http://www.w3.org/TR/html4/system")).Value);
             Assert.Equal("2", g.Attribute(XName.Get("a", "http://www.w3.org/TR/html4/custom")).Value);
@@ -35,14 +38,38 @@ namespace GaldaLor.Tests.Charting
         public void CountersGoToThePrefixSheetSortedByNameWithSecondaryOnesFlagged()
         {
             // As in a config, the prefixes are declared on the root.
-            XElement counters = XElement.Parse("<config xmlns:system=\"u1\" xmlns:volume=\"u2\"><counters volume:b=\"B\" system:z=\"Z\" system:a=\"A\"/></config>").Element("counters");
-            XElement secondary = XElement.Parse("<secondary-axis counters=\"system:z\"/>");
+            XElement counters = XElement.Parse("<config xmlns:system=\"u1\" xmlns:volume=\"u2\"><counters volume:b=\"B\" system:z=\"Z\" system:a=\"A\" system:y=\"Y: ops\"/></config>").Element("counters");
+            XElement secondary = XElement.Parse("<secondary-axis counters=\"system:z,system:y\"/>");
 
             var result = ProcessCounters.ProcessGraphCounters(counters, secondary);
 
-            Assert.Equal(new[] { "__volume:b:B", "__system:a:A", "__system:z:Z" }, result.Select(c => c.SheetName + ":" + c.SeriesName + ":" + c.Title));
-            Assert.Equal(new[] { false, false, true }, result.Select(c => c.IsSecondaryAxisCounter));
+            Assert.Equal(new[] { "__volume:b:B", "__system:a:A", "__system:y:Y: ops", "__system:z:Z" }, result.Select(c => c.SheetName + ":" + c.SeriesName + ":" + c.Title));
+            Assert.Equal(new[] { false, false, true, true }, result.Select(c => c.IsSecondaryAxisCounter));
             Assert.All(ProcessCounters.ProcessGraphCounters(counters, null), c => Assert.False(c.IsSecondaryAxisCounter));
+        }
+    }
+
+    public class RemoveWorkSheetsTests
+    {
+        [Fact]
+        public void AHiddenSheetRemovedFirstLeavesTheVisibleCountAsItWas()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "sheets-" + Guid.NewGuid().ToString("N") + ".xlsx");
+            using (var package = new ExcelPackage(new FileInfo(path)))
+            {
+                package.Workbook.Worksheets.Add("Default_Sheet").Hidden = eWorkSheetHidden.Hidden;
+                package.Workbook.Worksheets.Add("__title_info");
+                package.Workbook.Worksheets.Add("__group_info");
+                package.Save();
+            }
+            var handler = new AsposeFileHandler();
+            handler.OpenFile(path);
+
+            handler.RemoveWorkSheets(new[] { "Default_Sheet", "__title_info", "__group_info" });
+            handler.SaveFile(path);
+
+            using (var package = new ExcelPackage(new FileInfo(path)))
+                Assert.Equal(new[] { "__group_info" }, package.Workbook.Worksheets.Select(s => s.Name));
         }
     }
 

@@ -139,11 +139,9 @@ namespace GaldaLor.ALBENO.Charting.Utilities
         {
             List<string> nameSpaces = new List<string>();
 
-            // Only attributes on the first <config ...> tag are read; if there is none, the group
-            // is empty and no user prefixes are found.
-            string xmlNameSpaces = Regex.Match(xmlFile, "<config (.*?)>", RegexOptions.Singleline).Groups[1].Value;
-            
-            MatchCollection collection = Regex.Matches(xmlNameSpaces, @"xmlns:(.*?)\s*\=");
+            // Declarations on every tag are read, since all of them are removed and re-added on
+            // the config tag.
+            MatchCollection collection = Regex.Matches(xmlFile, @"xmlns:(.*?)\s*\=");
             
             foreach (Match match in collection)
             {

@@ -26,10 +26,10 @@ namespace GaldaLor.ALBENO.Charting.Grapher.Utils
             Dictionary<string, List<GraphCounters>> sheets = new Dictionary<string, List<GraphCounters>>();
             foreach (XAttribute node in counterNode.Attributes())
             {
-                // The sheet key is every colon-separated piece of the attribute's text form except
-                // the last. Text with no colon gives an empty join, so that counter goes to the
-                // sheet "__".
-                var graphData = node.ToString().Split(':');
+                // The sheet key is every colon-separated piece of the attribute's name, as written
+                // before the "=", except the last. A name with no colon gives an empty join, so
+                // that counter goes to the sheet "__".
+                var graphData = node.ToString().Split('=')[0].Split(':');
                 var sheetName = string.Format("__{0}", string.Join(":", graphData.Take(graphData.Length - 1)));
                 if (!sheets.ContainsKey(sheetName))
                     sheets[sheetName] = new List<GraphCounters>();
