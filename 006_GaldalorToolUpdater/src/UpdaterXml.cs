@@ -71,8 +71,10 @@ namespace Galdalor.ToolUpdater
             try
             {
                 HttpWebRequest request = CreateWebRequest(uri);
-                HttpWebResponse response = GetWebResponse(request);
-                return IsResponseOK(response);
+                using (HttpWebResponse response = GetWebResponse(request))
+                {
+                    return IsResponseOK(response);
+                }
             }
             catch
             {

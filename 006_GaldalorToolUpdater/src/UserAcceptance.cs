@@ -54,8 +54,8 @@ namespace Galdalor.ToolUpdater
         private bool HasUserApproved()
         {
             string input = consoleHandler.GetUserInput();
-            // ReadLine gives null at end of input, and Regex.IsMatch throws on null.
-            if (Regex.IsMatch(input, "^\\s*Y", RegexOptions.IgnoreCase))
+            // ReadLine gives null at end of input, which counts as a refusal.
+            if (input != null && Regex.IsMatch(input, "^\\s*Y", RegexOptions.IgnoreCase))
             {
                 return true;
             }
