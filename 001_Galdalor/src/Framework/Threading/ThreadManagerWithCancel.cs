@@ -191,25 +191,7 @@ namespace GaldaLor.Framework.Threading
                 {
                     InsertIntoQueue(queueThreadInputs, queueActionMethods, cancellationTokens);
                 }
-                // Runs until every added item is started, waiting for a running task while no slot
-                // is free. Before any start the items stay queued for StartThreads.
-                while (threadQueue.Count > 0 && parentTasks.Count > 0)
-                {
-                    // Loop to check if there is free thread for running. 
-                    int noOfTasks;
-                    lock (maxParallelThread)
-                    {
-                        noOfTasks = GetNumberOfTasksToRun();
-                        if (noOfTasks > 0 && parentTasks.Count > 0)
-                        {
-                            CreateAndRunMultipleTasksTokens(noOfTasks);
-                        }
-                    }
-                    if (noOfTasks <= 0)
-                    {
-                        WaitAnyThread();
-                    }
-                }
+                StartAddedItems();
                 return this.ThreadQueue;
             }
         }
@@ -227,23 +209,7 @@ namespace GaldaLor.Framework.Threading
                 {
                     InsertIntoQueue(queueThreadInputs, queueActionMethods, default(CancellationToken));
                 }
-                while (threadQueue.Count > 0 && parentTasks.Count > 0)
-                {
-                    // Loop to check if there is free thread for running. 
-                    int noOfTasks;
-                    lock (maxParallelThread)
-                    {
-                        noOfTasks = GetNumberOfTasksToRun();
-                        if (noOfTasks > 0 && parentTasks.Count > 0)
-                        {
-                            CreateAndRunMultipleTasksTokens(noOfTasks);
-                        }
-                    }
-                    if (noOfTasks <= 0)
-                    {
-                        WaitAnyThread();
-                    }
-                }
+                StartAddedItems();
                 return this.ThreadQueue;
             }
         }
@@ -375,6 +341,31 @@ namespace GaldaLor.Framework.Threading
                 cancellationTokenQueue.Enqueue(cancellationToken);
             }
             
+        }
+
+        /// <summary>
+        /// Runs until every added item is started, waiting for a running task while no slot is
+        /// free. Before any start the items stay queued for StartThreads.
+        /// </summary>
+        private void StartAddedItems()
+        {
+            while (threadQueue.Count > 0 && parentTasks.Count > 0)
+            {
+                // Loop to check if there is free thread for running. 
+                int noOfTasks;
+                lock (maxParallelThread)
+                {
+                    noOfTasks = GetNumberOfTasksToRun();
+                    if (noOfTasks > 0)
+                    {
+                        CreateAndRunMultipleTasksTokens(noOfTasks);
+                    }
+                }
+                if (noOfTasks <= 0)
+                {
+                    WaitAnyThread();
+                }
+            }
         }
 
         private void RunAllInitialTasks()
