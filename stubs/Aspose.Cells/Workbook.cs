@@ -1,5 +1,5 @@
 // Stand-in for Aspose.Cells, a paid library these machines cannot have. It holds only the types and
-// members that the charting drawers (003) call, and hands the real work on to EPPlus 4.5.3.3: the
+// members that the charting drawers (GaldaLor.ALBENO.Charting.Drawer) call, and hands the real work on to EPPlus 4.5.3.3: the
 // .xlsx is opened, read, changed and saved through EPPlus, formulas are worked out by EPPlus's
 // calculation, and charts, their series, axes, titles, legend and names are written into the saved
 // file. What EPPlus 4.5 cannot write (the check boxes of analysis charts, error bars, pictures in a
