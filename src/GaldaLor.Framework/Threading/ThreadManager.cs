@@ -148,22 +148,22 @@ namespace GaldaLor.Framework.Threading
             for (int index = 0; index < numberOfTasks; index++)
             {
                 TInput threadArgument = threadQueue.Dequeue();
-                ThreadAction<TInput, TResultParent> methodsToExecute = this.methodsToExecute.Dequeue();
-                parentTasks.Add(CreateAndRunSingleTask(threadArgument, methodsToExecute));
+                ThreadAction<TInput, TResultParent> methodToExecute = methodsToExecute.Dequeue();
+                parentTasks.Add(CreateAndRunSingleTask(threadArgument, methodToExecute));
             }
         }
 
-        private Task<TResultParent> CreateAndRunSingleTask(TInput threadArgument, ThreadAction<TInput, TResultParent> methodsToExecute)
+        private Task<TResultParent> CreateAndRunSingleTask(TInput threadArgument, ThreadAction<TInput, TResultParent> methodToExecute)
         {
             Task<TResultParent> tempTask;
             if (IsChildThread)
             {
                 // AttachedToParent makes an enclosing parent task wait for this one to finish.
-                tempTask = new Task<TResultParent>(() => methodsToExecute(threadArgument), TaskCreationOptions.AttachedToParent);
+                tempTask = new Task<TResultParent>(() => methodToExecute(threadArgument), TaskCreationOptions.AttachedToParent);
             }
             else
             {
-                tempTask = new Task<TResultParent>(() => methodsToExecute(threadArgument));
+                tempTask = new Task<TResultParent>(() => methodToExecute(threadArgument));
             }
             tempTask.Start();
             return tempTask;
@@ -255,7 +255,7 @@ namespace GaldaLor.Framework.Threading
                 // ArgumentNullException.
                 if (threadQueue.Count > 0)
                 {
-                    int index = Task.WaitAny(currentTasks);
+                    Task.WaitAny(currentTasks);
                 }
             }
         }

@@ -133,7 +133,7 @@ namespace GaldaLor.Framework.Threading
                 {
                     // Blocks until any task that was running before the slots were counted ends,
                     // so a slot freed meanwhile is filled on the next pass.
-                    int index = Task.WaitAny(currentTasks);
+                    Task.WaitAny(currentTasks);
                 }
             }
         }
@@ -388,24 +388,24 @@ namespace GaldaLor.Framework.Threading
             for (int index = 0; index < numberOfTasks; index++)
             {
                 TInput threadArgument = threadQueue.Dequeue();
-                ThreadActionCancelToken<TInput, TResultParent> methodsToExecute = methodsToExecuteToken.Dequeue();
+                ThreadActionCancelToken<TInput, TResultParent> methodToExecute = methodsToExecuteToken.Dequeue();
                 if (IsSingleCancel )
                 {
                     // First() peeks without removing, so the shared token stays available for
                     // every later job.
-                    parentTasks.Add(CreateAndRunSingleTask(threadArgument, methodsToExecute,cancellationTokenQueue.First()));
+                    parentTasks.Add(CreateAndRunSingleTask(threadArgument, methodToExecute,cancellationTokenQueue.First()));
                 }
                 else
                 {
                     // With one token per job, the three queues are dequeued in step so input,
                     // method and token stay paired by position.
-                    parentTasks.Add(CreateAndRunSingleTask(threadArgument, methodsToExecute, cancellationTokenQueue.Dequeue()));
+                    parentTasks.Add(CreateAndRunSingleTask(threadArgument, methodToExecute, cancellationTokenQueue.Dequeue()));
                 }
                 
             }
         }
 
-        private Task<TResultParent> CreateAndRunSingleTask(TInput threadArgument, ThreadActionCancelToken<TInput, TResultParent> methodsToExecute, CancellationToken cancel)
+        private Task<TResultParent> CreateAndRunSingleTask(TInput threadArgument, ThreadActionCancelToken<TInput, TResultParent> methodToExecute, CancellationToken cancel)
         {
             Task<TResultParent> returnTask;
             // AttachedToParent makes an enclosing task wait for this one before it counts as
@@ -414,12 +414,12 @@ namespace GaldaLor.Framework.Threading
             {
                 // Passing the token to the Task constructor means a task cancelled before it runs
                 // never calls the method and ends as Canceled.
-                returnTask = new Task<TResultParent>(() => methodsToExecute(threadArgument,cancel),cancel, TaskCreationOptions.AttachedToParent);
+                returnTask = new Task<TResultParent>(() => methodToExecute(threadArgument,cancel),cancel, TaskCreationOptions.AttachedToParent);
                 
             }
             else
             {
-                returnTask = new Task<TResultParent>(() => methodsToExecute(threadArgument,cancel),cancel);
+                returnTask = new Task<TResultParent>(() => methodToExecute(threadArgument,cancel),cancel);
             }
             // Start is called separately so the creation options apply before the task is
             // scheduled. A task whose token is already cancelled has ended as Canceled, so Start
