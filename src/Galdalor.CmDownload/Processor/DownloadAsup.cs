@@ -55,7 +55,7 @@ namespace Galdalor.CmDownload.Processor
                     {
                         if (CmDownloadConst.ToDownloadStats.ContainsKey(logDir))
                         {
-                            var blu = CmDownloadConst.ToDownloadStats; var gb = blu[logDir]; blu[logDir] = gb + 1;
+                            CmDownloadConst.ToDownloadStats[logDir]++;
                         }
                         else
                             CmDownloadConst.ToDownloadStats[logDir] = 1;
@@ -86,8 +86,8 @@ namespace Galdalor.CmDownload.Processor
                     {
                         if (CmDownloadConst.DownloadedStats.ContainsKey(logDir))
                         {
-                            var blu = CmDownloadConst.DownloadedStats;
-                            var gb = blu[logDir]; blu[logDir] = gb + 1; }
+                            CmDownloadConst.DownloadedStats[logDir]++;
+                        }
                         else
                             CmDownloadConst.DownloadedStats[logDir] = 1;
 

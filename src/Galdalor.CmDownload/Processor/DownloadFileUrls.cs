@@ -84,10 +84,10 @@ namespace Galdalor.CmDownload.Processor
 
         private List<string> GetStatsUrl()
         {
-            var lt=GetMetaFileUrl();
-            lt.AddRange(GetStatsFileUrl());
+            var urls=GetMetaFileUrl();
+            urls.AddRange(GetStatsFileUrl());
             
-            return lt;
+            return urls;
         }
        
         private List<string> GetCommandFilesUrl()
@@ -95,13 +95,13 @@ namespace Galdalor.CmDownload.Processor
             string cmds = Options.command;
             // Upper-cased because section names are compared with the upper-case constants; asking
             // for AGGR-STATUS or VOL-STATUS also adds the matching -V section.
-            List<string> lstWithoutAgg = cmds.ToUpper().Split(',').ToList<string>();
-            if (lstWithoutAgg.Contains(Constants.CmDownloadConst.AggrStatusFilename))
-                lstWithoutAgg.Add(Constants.CmDownloadConst.AggrStatusVFilename);
-            if (lstWithoutAgg.Contains(Constants.CmDownloadConst.VolStatusFilename))
-                lstWithoutAgg.Add(Constants.CmDownloadConst.VolStatusVFilename);
-            cmds = String.Join(",", lstWithoutAgg);
-            List<string> lt = new List<string>();
+            List<string> commandNames = cmds.ToUpper().Split(',').ToList();
+            if (commandNames.Contains(Constants.CmDownloadConst.AggrStatusFilename))
+                commandNames.Add(Constants.CmDownloadConst.AggrStatusVFilename);
+            if (commandNames.Contains(Constants.CmDownloadConst.VolStatusFilename))
+                commandNames.Add(Constants.CmDownloadConst.VolStatusVFilename);
+            cmds = String.Join(",", commandNames);
+            List<string> urls = new List<string>();
             foreach (string sno in param.Split(','))
             {
                 // Works backwards from the end date: with a 10 week range and 28 day chunks this
@@ -116,10 +116,10 @@ namespace Galdalor.CmDownload.Processor
                     string commandurl = string.Format(Constants.CmDownloadConst.CommandUrl, field, sno, cmds, chunkStart.ToString("yyyy-MM-dd"), end.ToString("yyyy-MM-dd"));
                     // The suffix tells the receiving handler which kind of request this is.
                     commandurl = commandurl + "/Command";
-                    lt.Add(commandurl);
+                    urls.Add(commandurl);
                 }
             }
-            return lt;
+            return urls;
         }
         
         private List<string> GetMetaFileUrl()
@@ -128,22 +128,22 @@ namespace Galdalor.CmDownload.Processor
             // The config window ignores the start date and always covers the last MetaDiffDays
             // days.
             DateTime startDateLocal = endDate.AddDays(-CmDownloadConst.MetaDiffDays);
-            List<string> lt = new List<string>();
+            List<string> urls = new List<string>();
             string[] filersOrSerialNo = param.Split(',');
             foreach (string sno in filersOrSerialNo)
             {
                 string commandurl = string.Format(Constants.CmDownloadConst.MetaUrl, field, sno, files, startDateLocal.ToString("yyyy-MM-dd"), endDate.ToString("yyyy-MM-dd"));
                 commandurl = commandurl + "/Meta";
 
-                lt.Add(commandurl);
+                urls.Add(commandurl);
             }
-            return lt;
+            return urls;
         }
         
         private List<string> GetStatsFileUrl()
         {
 
-            List<string> lt = new List<string>();
+            List<string> urls = new List<string>();
             string[] filersOrSerialNo = param.Split(',');
             for (int i = 0; i < filersOrSerialNo.Count(); i++)
             {
@@ -157,10 +157,10 @@ namespace Galdalor.CmDownload.Processor
                         chunkStart = end.AddDays(-CmDownloadConst.StatsDiffDays);
                     string commandurl = string.Format(Constants.CmDownloadConst.StatsUrl, field, filersOrSerialNo[i], CmDownloadConst.StatsSectionName, chunkStart.ToString("yyyy-MM-dd"), end.ToString("yyyy-MM-dd"));
                     commandurl = commandurl + "/Stats";
-                    lt.Add(commandurl);
+                    urls.Add(commandurl);
                 }
             }
-            return lt;
+            return urls;
         }
 
     }

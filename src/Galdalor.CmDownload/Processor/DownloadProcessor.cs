@@ -33,7 +33,6 @@ namespace Galdalor.CmDownload.Processor
                 Options.SetAllOptions(args);
                 ConsoleWriter.SetLine();
                 string[] allFilers = GetAllFilers();
-                CreateDelegate(allFilers);
                 // Each comma-separated system is handled on its own thread, at most
                 // FilerInfoMaxThread at a time.
                 ThreadManager<string,bool> tm = new ThreadManager<string, bool>(Constants.CmDownloadConst.FilerInfoMaxThread,allFilers.Length,allFilers,CreateDelegate(allFilers), false);

@@ -50,7 +50,7 @@ namespace Galdalor.CmDownload.Processor
                 // Must run after the search, because in multi-host mode the folder name uses the
                 // hostName and serial read from the results.
                 SetDirectory();
-                var manager = new ThreadManager<string, bool>(4, allUrls.Values.Count, allUrls.Values.ToArray(), CreateDelegate(allUrls, filerData), true);
+                var manager = new ThreadManager<string, bool>(CmDownloadConst.DownloadAsupMaxThread, allUrls.Values.Count, allUrls.Values.ToArray(), CreateDelegate(allUrls, filerData), true);
                 manager.StartThreads();
                 manager.WaitAllThread();
             }
@@ -82,9 +82,7 @@ namespace Galdalor.CmDownload.Processor
                     fileName = CmDownloadConst.AggrStatusFilename;
                 if (fileName.Equals(CmDownloadConst.VolStatusVFilename))
                     fileName = CmDownloadConst.VolStatusFilename;
-                string asupId = string.Empty;
-
-                asupId = GetAsupID(Url, data);
+                string asupId = GetAsupID(Url, data);
 
                 DownloadAsup downloadAsup = new DownloadAsup(fileName, asupId, hostName, serial, dirName, isMeta, logDir, multiHosts, logger);
                 delegates[i++] = new ThreadAction<string, bool>(downloadAsup.DownloadFile);
@@ -140,7 +138,7 @@ namespace Galdalor.CmDownload.Processor
             bool retrysearch = true;
             // Three attempts in total; any exception, including a failed date conversion, counts
             // as one attempt.
-            while (retry < 3 && retrysearch != false)
+            while (retry < CmDownloadConst.RetryCount && retrysearch != false)
             {
                 try
                 {
@@ -168,10 +166,10 @@ namespace Galdalor.CmDownload.Processor
             hostName = filerData.Tables[CmDownloadConst.FieldSystem].Rows[0][CmDownloadConst.FieldHostName].ToString();
             serial = filerData.Tables[CmDownloadConst.FieldSystem].Rows[0][CmDownloadConst.FieldSysSerialNo].ToString();
 
-            List<string> afileNames = new List<string>();
-            bool avfilenamefound = false;
-            List<string> vfileNames = new List<string>();
-            bool vvfilenamefound = false;
+            List<string> aggrStatusLinks = new List<string>();
+            bool aggrStatusVFound = false;
+            List<string> volStatusLinks = new List<string>();
+            bool volStatusVFound = false;
             foreach (DataRow row in filerData.Tables[CmDownloadConst.FieldContent].Rows)
             {
                 string filename = row[CmDownloadConst.FieldLinkName].ToString();
@@ -179,39 +177,39 @@ namespace Galdalor.CmDownload.Processor
                 // listed before its alternate is still collected here and the later checks leave
                 // it out.
                 if (filename.Equals(CmDownloadConst.VolStatusVFilename))
-                    vvfilenamefound = true;
+                    volStatusVFound = true;
                 if (filename.Equals(CmDownloadConst.AggrStatusVFilename))
-                    avfilenamefound = true;
+                    aggrStatusVFound = true;
                 string link = row[CmDownloadConst.FieldDataLink].ToString();
                 // Additonally get aggr status and vol status
                 if (filename.Equals(CmDownloadConst.AggrStatusFilename))
                 {
                     // Standard status files are held back so they can be added after all other
                     // files, and only when no alternate name appeared.
-                    if (!avfilenamefound)
+                    if (!aggrStatusVFound)
                     {
                         if (isMeta)
                         {
                             // In Meta mode only the first status link of each kind is kept.
-                            if (afileNames.Count == 0)
-                                afileNames.Add(link);
+                            if (aggrStatusLinks.Count == 0)
+                                aggrStatusLinks.Add(link);
                         }
                         else
-                            afileNames.Add(link);
+                            aggrStatusLinks.Add(link);
                     }
                     continue;
                 }
                 if (filename.Equals(CmDownloadConst.VolStatusFilename))
                 {
-                    if (!vvfilenamefound)
+                    if (!volStatusVFound)
                     {
                         if (isMeta)
                         {
-                            if (vfileNames.Count == 0)
-                                vfileNames.Add(link);
+                            if (volStatusLinks.Count == 0)
+                                volStatusLinks.Add(link);
                         }
                         else
-                            vfileNames.Add(link);
+                            volStatusLinks.Add(link);
                     }
                     continue;
                 }
@@ -235,28 +233,28 @@ namespace Galdalor.CmDownload.Processor
                 allUrls[filename] = link;
             }
 
-            if (!avfilenamefound)
+            if (!aggrStatusVFound)
             {
-                foreach (string aggr in afileNames)
+                foreach (string aggrStatusLink in aggrStatusLinks)
                 {
                     string filename = string.Format("{0}:{1}", i, CmDownloadConst.AggrStatusFilename);
-                    allUrls[filename] = aggr;
+                    allUrls[filename] = aggrStatusLink;
                     i++;
                 }
             }
-            afileNames = null;
+            aggrStatusLinks = null;
 
 
-            if (!vvfilenamefound)
+            if (!volStatusVFound)
             {
-                foreach (string voll in vfileNames)
+                foreach (string volStatusLink in volStatusLinks)
                 {
                     string filename = string.Format("{0}:{1}", i, CmDownloadConst.VolStatusFilename);
-                    allUrls[filename] = voll;
+                    allUrls[filename] = volStatusLink;
                     i++;
                 }
             }
-            vfileNames = null;
+            volStatusLinks = null;
 
             ConsoleWriter.ConsoleWrite(string.Format("Found {0} {1} files  for {2} from {3} to {4}", i - 1, fileType, hostOrSerial, startDate, endDate), 0, line, logger, true);
             return allUrls;
@@ -287,13 +285,11 @@ namespace Galdalor.CmDownload.Processor
                 DateTime dayrangeStartdate = startDate.AddDays(daysToKeepInSameDates);//First days don't touch
                 DateTime dayrangeEnddate = endDate.AddDays(-1 * daysTochangeRange);  //last days don't touch
 
-                String new_url = url;
                 // The later half replaces the start date in the URL; the earlier half replaces the
                 // end date, which must be the last segment because the pattern is anchored at the
                 // end.
-                new_url = Regex.Replace(new_url, @"/start_date/.*?/", "/start_date/" + dayrangeEnddate.ToString("yyyy-MM-dd") + "/", RegexOptions.IgnoreCase);
-                string end_date_url = url;
-                end_date_url = Regex.Replace(end_date_url, @"/end_date/.*?$", "/end_date/" + dayrangeStartdate.ToString("yyyy-MM-dd"), RegexOptions.IgnoreCase);
+                string new_url = Regex.Replace(url, @"/start_date/.*?/", "/start_date/" + dayrangeEnddate.ToString("yyyy-MM-dd") + "/", RegexOptions.IgnoreCase);
+                string end_date_url = Regex.Replace(url, @"/end_date/.*?$", "/end_date/" + dayrangeStartdate.ToString("yyyy-MM-dd"), RegexOptions.IgnoreCase);
                 DataSet enddateData = GetRestData(new_url, dayrangeEnddate, endDate);
                 // A later half with content becomes the base set; rows of the earlier half are
                 // appended to it below.

@@ -1,4 +1,5 @@
 using System;
+using Galdalor.CmDownload.Constants;
 
 namespace Galdalor.CmDownload.Utilities
 {
@@ -37,7 +38,7 @@ namespace Galdalor.CmDownload.Utilities
             // cannot resize its buffer (Mono's buffer is the window), rows past it are not shown.
             try
             {
-                Console.SetBufferSize(200, 10000);
+                Console.SetBufferSize(CmDownloadConst.MaxWidth, CmDownloadConst.MaxHeight);
             }
             catch
             {

@@ -96,31 +96,27 @@ namespace Galdalor.CmDownload.Utilities
                 val = Normalizestr(op[CmDownloadConst.ParamFiler]);
                 if (val != null)
                 {
-                    string test = val;
-                    string pattern = ",";
-                    string replacement="";
-                    System.Text.RegularExpressions.Regex rgx = new System.Text.RegularExpressions.Regex(pattern);
-                    test = rgx.Replace(test, replacement);
+                    string withoutCommas = System.Text.RegularExpressions.Regex.Replace(val, ",", "");
                     // Commas are removed only for this check: a list made only of digits is taken
                     // as system IDs, anything else as hostnames.
-                    if (IsDigitsOnly(test))
+                    if (IsDigitsOnly(withoutCommas))
                     {
                         Options.Field = CmDownloadConst.FieldSysId;
                         string[] vals = val.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                         val = string.Empty;
-                        Boolean flag = false;
+                        Boolean anyAdded = false;
                         foreach (string s in vals)
                         {
                             string v = Normalizestr(s);
                             // Pads to 10 digits, e.g. "12345" becomes "0000012345"; IDs of 10
                             // digits or more are unchanged.
-                            v = v.PadLeft(v.Length + (10 - v.Length), '0');
-                            if (flag)
+                            v = v.PadLeft(10, '0');
+                            if (anyAdded)
                                 val = val + "," + v;
                             else
                             {
                                 val += v;
-                                flag = true;
+                                anyAdded = true;
                             }
 
                         }
@@ -224,10 +220,10 @@ namespace Galdalor.CmDownload.Utilities
         {
             // Marks the run as help or version so Start moves to a new console row before exiting.
             isHelpVersion = true;
-            var attributes = Attribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(), typeof(System.Reflection.AssemblyFileVersionAttribute)) as System.Reflection.AssemblyFileVersionAttribute;
-            var version = attributes.Version;
-            var t = Attribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(), typeof(System.Reflection.AssemblyDescriptionAttribute)) as System.Reflection.AssemblyDescriptionAttribute;
-            Console.WriteLine(t.Description);
+            var fileVersion = Attribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(), typeof(System.Reflection.AssemblyFileVersionAttribute)) as System.Reflection.AssemblyFileVersionAttribute;
+            var version = fileVersion.Version;
+            var description = Attribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(), typeof(System.Reflection.AssemblyDescriptionAttribute)) as System.Reflection.AssemblyDescriptionAttribute;
+            Console.WriteLine(description.Description);
             Console.WriteLine("GaldaLor," + releaseDate);
             Console.WriteLine(version);
         }

@@ -6,6 +6,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.IO;
 using System.Data;
 using System.Diagnostics;
+using Galdalor.CmDownload.Constants;
 
 namespace Galdalor.CmDownload.Utilities
 {
@@ -93,7 +94,7 @@ namespace Galdalor.CmDownload.Utilities
             HttpWebResponse response = null;
             Stream responseStream = null;
             Stream localStream = null;
-            while (retry < 3 && retryDownload != false)
+            while (retry < CmDownloadConst.RetryCount && retryDownload != false)
             {
                 try
                 {
@@ -196,23 +197,23 @@ namespace Galdalor.CmDownload.Utilities
             if(addAccept)
                 request.Headers.Add("Accept-Encoding", "gzip, x-gzip, deflate, x-bzip2");
             request.UserAgent = @"Mozilla/5.0 (Windows NT 6.1; WOW64; rv:17.0) Gecko/20100101 Firefox/17.0" + "\r\n";
-            request.Timeout = 1000000;
+            request.Timeout = CmDownloadConst.TimeOut;
             request.KeepAlive = false;
             request.UnsafeAuthenticatedConnectionSharing = true;
             request.MaximumAutomaticRedirections = 7;
             request.Proxy = null;
             request.ProtocolVersion = HttpVersion.Version11;
-            request.ServicePoint.ConnectionLeaseTimeout = 1000000;
-            request.ServicePoint.MaxIdleTime = 1000000;
+            request.ServicePoint.ConnectionLeaseTimeout = CmDownloadConst.TimeOut;
+            request.ServicePoint.MaxIdleTime = CmDownloadConst.TimeOut;
             return request;
         }
 
         private void WebClientDownloadProgressChanged(double read, double size, int perc)
         {
             // Speed is in kilobytes per second: bytes divided by 1024, then by elapsed seconds.
-            double spindmb = read / 1024.00;
+            double readKb = read / 1024.00;
             var timeSpan = sw.Elapsed;
-            double speedkb = spindmb / timeSpan.TotalSeconds;
+            double speedkb = readKb / timeSpan.TotalSeconds;
             string speed = speedkb.ToString("0.00") + "kb/s";
             DrawTextProgressBar(read, size, perc.ToString(), speed);
         }

@@ -88,7 +88,7 @@ namespace Galdalor.CmDownload.Utilities
                          if (conditionalParameter != null)
                          {
                              if (conditionalParameter.Count() > 0)
-                                 Parameter = conditionalParameter.First().ToString();
+                                 Parameter = conditionalParameter.First();
                          }
                          break;
                      default:
