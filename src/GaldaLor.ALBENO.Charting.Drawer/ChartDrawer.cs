@@ -337,7 +337,7 @@ namespace GaldaLor.ALBENO.Charting.Drawer
         }
 
 		/// <summary>
-		/// Returns a row number representing the last row + 3 line gaps of raw data for that gnerated graph
+		/// Returns a row number representing the last row + 3 line gaps of raw data for that generated graph
 		/// </summary>
 		/// <param name="counterDetail"></param>
 		/// <returns></returns>
@@ -348,7 +348,7 @@ namespace GaldaLor.ALBENO.Charting.Drawer
         }
 
 		/// <summary>
-		/// Returns a row number representing the last row + 4 lines of raw data for that gnerated graph
+		/// Returns a row number representing the last row + 4 lines of raw data for that generated graph
 		/// </summary>
 		/// <param name="counterDetail"></param>
 		/// <returns></returns>

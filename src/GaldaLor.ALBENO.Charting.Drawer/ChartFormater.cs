@@ -68,7 +68,7 @@ namespace GaldaLor.ALBENO.Charting.Drawer {
       // The secondary axis is shaped only when a counter is flagged for it. Otherwise it keeps the
       // automatic settings made above.
       var secondaryCounters =
-        detail.GraphCounterDetails.Where(d => d.IsSecondaryAxis.Equals(true)).Select(d => d);
+        detail.GraphCounterDetails.Where(d => d.IsSecondaryAxis.Equals(true));
       if (secondaryCounters.Count() > 0) {
         // This applies the same 0.1 floor as the primary axis, so a flat secondary series still
         // gets a range.

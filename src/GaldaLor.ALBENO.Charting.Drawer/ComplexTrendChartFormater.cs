@@ -31,7 +31,7 @@ namespace GaldaLor.ALBENO.Charting.Drawer
 			chart.CategoryAxis.TickLabels.NumberFormat = "ddd d mmm";
 			chart.CategoryAxis.CategoryType = CategoryType.TimeScale;
 
-			// Legents configuration
+			// Legends configuration
 			chart.SizeWithWindow = true;
 			// Fixes the value axis to start at zero rather than letting it scale automatically.
 			chart.ValueAxis.MinValue = 0;

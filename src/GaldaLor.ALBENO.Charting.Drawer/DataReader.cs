@@ -178,7 +178,7 @@ namespace GaldaLor.ALBENO.Charting.Drawer
             string instanceName = GetInstanceNameFromData(data);
             graph.CounterNameSorting = GetCounterNameSorting(data);
             graph.ParentInstance = GetParentInstance(instanceName, graphGroupByData);
-            graph.InstanceName = string.Format("{0}", instanceName);
+            graph.InstanceName = instanceName;
             graph.ShortInstanceName = GetSeriesIDFromData(data, instanceName);
             // An explicit counter title overrides the name derived from the header.
             graph.SeriesIdName = string.IsNullOrEmpty(counterTitle) ? GetSeriesIDFromData(data, graph.InstanceName) : counterTitle;

@@ -39,7 +39,7 @@ namespace GaldaLor.ALBENO.Charting.Drawer
             chart.NSeries.CategoryData = range;
             // The same range is used for both category axes so secondary-axis series share the
             // primary timestamps.
-            chart.NSeries.SecondCatergoryData = range;
+            chart.NSeries.SecondCategoryData = range;
         }
 
         protected override void FormatChart(GraphDrawDetail drawDetails, Aspose.Cells.Charts.Chart chart)

@@ -45,7 +45,7 @@ namespace GaldaLor.ALBENO.Charting.Drawer {
       // The secondary axis settings apply only when at least one counter is flagged for it. An
       // empty counter list leaves that axis at the state FormatChartArea gave it.
       var secondaryCounters =
-        detail.GraphCounterDetails.Where(d => d.IsSecondaryAxis.Equals(true)).Select(d => d);
+        detail.GraphCounterDetails.Where(d => d.IsSecondaryAxis.Equals(true));
       if (secondaryCounters.Count() > 0) {
         chart.SecondValueAxis.MinValue = 0;
         chart.SecondValueAxis.MajorTickMark = TickMarkType.Outside;
@@ -137,7 +137,6 @@ namespace GaldaLor.ALBENO.Charting.Drawer {
 
       // Calculate fills in the automatic scale, so MaxValue can be read and floored below.
       chart.Calculate();
-      var majorUnit = chart.ValueAxis.MajorUnit;
 
       // A maximum under 0.1 (for example all-zero data) is raised to 0.1 so the axis keeps a
       // visible range.

@@ -96,9 +96,9 @@ namespace GaldaLor.ALBENO.Charting.Drawer
             {
                 return;
             }
-            GraphDrawCounterDetail minCounter = counterDetailsFiltered.First();
-            int index = chart.NSeries.Add(minCounter.DataRange, true);
-            chart.NSeries[index].Name = minCounter.SeriesIdName;
+            GraphDrawCounterDetail trendCounter = counterDetailsFiltered.First();
+            int index = chart.NSeries.Add(trendCounter.DataRange, true);
+            chart.NSeries[index].Name = trendCounter.SeriesIdName;
             chart.NSeries[index].Type = ChartType.Line;
             chart.NSeries[index].Line.Color = Color.Red;
             chart.NSeries[index].Line.Style = LineType.Dash;

@@ -45,7 +45,7 @@ namespace GaldaLor.ALBENO.Charting.Drawer
             chart.CategoryAxis.MajorUnitScale = TimeUnit.Days;
             chart.CategoryAxis.TickLabels.NumberFormat = "ddd d mmm";
             chart.CategoryAxis.CategoryType = CategoryType.TimeScale; // Xaxis is date/time
-            chart.CategoryAxis.MajorUnit = detail.CategoryMajorUnit; // Set the number fo divisions required
+            chart.CategoryAxis.MajorUnit = detail.CategoryMajorUnit; // Set the number of divisions required
             // Bounds are cut to midnight, so data after the start of the last day falls beyond the
             // axis maximum.
             chart.CategoryAxis.MinValue = detail.CategoryMinDate.Date;

@@ -99,12 +99,10 @@ namespace GaldaLor.ALBENO.Charting.Grapher
             string[] itemParts = itemInfo.Split(new char[] { ':' });
 
 
-            string sheetName = string.Empty;
-
             // The sheet name joins every colon-separated part but the last with the literal text
             // "0x3a", so "a:b:c" gives "__a0x3ab_trend"; the last part is kept for the series name
             // instead.
-            sheetName = string.Format("__{0}_trend", 
+            string sheetName = string.Format("__{0}_trend", 
                 string.Join("0x3a", itemParts.Take(itemParts.Length - 1)));
 
             // For "cpu_all" only the first part is used, so "cpu_all:x:y" gives "__cpu_all_trend"
@@ -158,7 +156,7 @@ namespace GaldaLor.ALBENO.Charting.Grapher
 
         protected virtual string GetSecondaryValueAxisFormat(List<GraphDrawCounterDetail> group)
         {
-            System.Collections.Generic.List<GraphDrawCounterDetail> graphCounters = group.Where(x => x.IsSecondaryAxis).ToList<GraphDrawCounterDetail>();
+            List<GraphDrawCounterDetail> graphCounters = group.Where(x => x.IsSecondaryAxis).ToList();
             if (graphCounters.Count > 0)
             {
               return  graphCounters.First().ValueAxisFormat;
@@ -231,17 +229,17 @@ namespace GaldaLor.ALBENO.Charting.Grapher
 
         protected bool IsCounterOrderMentioned(List<GraphDrawCounterDetail> graphCounters)
         {
-            return (this.CounterOrder != null) && graphCounters != null ? true : false;
+            return (this.CounterOrder != null) && graphCounters != null;
         }
 
         protected bool IsMaxSeriesOptionEnabled(List<GraphDrawCounterDetail> graphCounters)
         {
-            return !String.IsNullOrEmpty(this.MaxSeries) && graphCounters != null ? true : false;
+            return !String.IsNullOrEmpty(this.MaxSeries) && graphCounters != null;
         }
 
         protected bool IsRemoveSeriesOptionEnabled(List<GraphDrawCounterDetail> graphCounters)
         {
-            return !String.IsNullOrEmpty(this.RemoveSeries) && graphCounters != null ? true : false;
+            return !String.IsNullOrEmpty(this.RemoveSeries) && graphCounters != null;
         }
 
         protected virtual List<GraphDrawCounterDetail> ProcessCounterOrder(List<GraphDrawCounterDetail> graphCounters)
@@ -269,7 +267,7 @@ namespace GaldaLor.ALBENO.Charting.Grapher
             if (!String.IsNullOrEmpty(this.GroupBy))
             {
                 List<GraphDrawCounterDetail> list = new List<GraphDrawCounterDetail>();
-                var groupResult = counterDetails.GroupBy(c => c.ParentInstance).Select(d => d);
+                var groupResult = counterDetails.GroupBy(c => c.ParentInstance);
 
                 foreach (var x in groupResult)
                 {
@@ -323,7 +321,7 @@ namespace GaldaLor.ALBENO.Charting.Grapher
         {
             // OrderBy is stable, so primary counters (false) come first and each axis keeps its
             // relative order.
-            return graphCounters.OrderBy(e => e.IsSecondaryAxis).ToList<GraphDrawCounterDetail>();
+            return graphCounters.OrderBy(e => e.IsSecondaryAxis).ToList();
         }
 
         protected virtual void RemoveDuplicacyOfInstanceName(List<GraphDrawCounterDetail> graphCounters)
@@ -334,7 +332,7 @@ namespace GaldaLor.ALBENO.Charting.Grapher
             {
                 // When several counters share a SeriesIdName, each gets its ShortInstanceName
                 // appended, e.g. "Read['vol1']", so series stay distinguishable.
-                var dataList = graphCounters.Where<GraphDrawCounterDetail>(e => e.SeriesIdName.Equals(item)).Select(r => r).ToList(); 
+                var dataList = graphCounters.Where(e => e.SeriesIdName.Equals(item)).ToList(); 
               
                 if (dataList.Count > 1)
                 {
@@ -385,7 +383,7 @@ namespace GaldaLor.ALBENO.Charting.Grapher
         {
             // Throws on an empty list; the 20% headroom keeps the highest point below the top of
             // the axis.
-            var diskMax = list.Select(x => x.SeriesMaxAfterColumn20).ToList().Max();
+            var diskMax = list.Select(x => x.SeriesMaxAfterColumn20).Max();
 
             //Added 20% to the max value
             return diskMax * 1.2;

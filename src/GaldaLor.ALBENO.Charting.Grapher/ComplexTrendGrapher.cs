@@ -29,7 +29,7 @@ namespace GaldaLor.ALBENO.Charting.Grapher
         }
 
         /// <summary>
-        /// Constrcutor
+        /// Constructor
         /// </summary>
         /// <param name="datareader">Instance of data reader</param>
         /// <param name="drawer">Instance of the drawer object</param>
@@ -88,7 +88,7 @@ namespace GaldaLor.ALBENO.Charting.Grapher
         }
 
         /// <summary>
-        /// Gets the grpah detail for a complex trend graph
+        /// Gets the graph detail for a complex trend graph
         /// </summary>
         /// <param name="graphAxisTitle">Graph axis title</param>
         /// <param name="graphGroupByData">Group By Data</param>
@@ -103,16 +103,14 @@ namespace GaldaLor.ALBENO.Charting.Grapher
             }
             // Add the counter details and the graph title
             // make GraphDrawDetail for each group            
-            List<GraphDrawDetail> graphDetailList = new List<GraphDrawDetail>();
-            // The list created just above is replaced by this result.
-            graphDetailList = GetGraphDetailsByGroup(graphCounterDetails, graphAxisTitle);
+            List<GraphDrawDetail> graphDetailList = GetGraphDetailsByGroup(graphCounterDetails, graphAxisTitle);
             return graphDetailList;
         }
 
         private List<GraphDrawDetail> GetGraphDetailsByGroup(List<GraphDrawCounterDetail> graphCounterDetails, GraphAxisTitle graphAxisTitle)
         {
             //group by the short instance name
-            List<IGrouping<string, GraphDrawCounterDetail>> groups = graphCounterDetails.GroupBy(x => x.ShortInstanceName).ToList<IGrouping<string, GraphDrawCounterDetail>>();
+            List<IGrouping<string, GraphDrawCounterDetail>> groups = graphCounterDetails.GroupBy(x => x.ShortInstanceName).ToList();
             List<GraphDrawDetail> graphDetailList = new List<GraphDrawDetail>();
 
             foreach (IEnumerable<GraphDrawCounterDetail> counterDetailsGroup in groups)
@@ -209,15 +207,15 @@ namespace GaldaLor.ALBENO.Charting.Grapher
         /// </summary>
         private void GatherTrendCounterDetails(List<GraphDrawCounterDetail> graphCounters)
         {
-            List<GraphDrawCounterDetail> traendCounterDetails;
+            List<GraphDrawCounterDetail> trendCounterDetails;
             // TrendCounterLists is only created in SetStatsCounters; if that never ran, this loop
             // throws and the whole counter fetch fails.
             foreach (GraphCounters counter in TrendCounterLists)
             {
-                traendCounterDetails = GetGrapCounterDetailForTrendCounter(counter);
-                if (traendCounterDetails != null)
+                trendCounterDetails = GetGraphCounterDetailForTrendCounter(counter);
+                if (trendCounterDetails != null)
                 {
-                    graphCounters.AddRange(traendCounterDetails);
+                    graphCounters.AddRange(trendCounterDetails);
                 }
             }
         }
@@ -246,7 +244,7 @@ namespace GaldaLor.ALBENO.Charting.Grapher
             }
         }
 
-        private List<GraphDrawCounterDetail> GetGrapCounterDetailForTrendCounter(GraphCounters counter)
+        private List<GraphDrawCounterDetail> GetGraphCounterDetailForTrendCounter(GraphCounters counter)
         {
             List<GraphDrawCounterDetail> graphCounterDetails = datareader.GetGraphTrendCounterDetail(counter.Title, counter.SheetName,
                 counter.SeriesName, counter.NormalizeToZero);

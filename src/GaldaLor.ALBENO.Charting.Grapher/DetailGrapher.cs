@@ -14,7 +14,7 @@ namespace GaldaLor.ALBENO.Charting.Grapher
     public class DetailGrapher : BaseGrapher
     {
         /// <summary>
-        /// Constrcutor
+        /// Constructor
         /// </summary>
         /// <param name="datareader">Instance of data reader</param>
         /// <param name="drawer">Instance of the drawer object</param>
@@ -25,7 +25,7 @@ namespace GaldaLor.ALBENO.Charting.Grapher
         }
 
         /// <summary>
-        /// draw the grapg
+        /// draw the graph
         /// </summary>
         public override void DrawGraph()
         {
@@ -56,7 +56,7 @@ namespace GaldaLor.ALBENO.Charting.Grapher
         }
 
         /// <summary>
-        /// Gets the grpah detail for a detail graph
+        /// Gets the graph detail for a detail graph
         /// </summary>
         /// <param name="graphAxisTitle">Graph axis title</param>
         /// <param name="graphGroupByData">Group By Data</param>
@@ -71,15 +71,14 @@ namespace GaldaLor.ALBENO.Charting.Grapher
             }
             // Add the counter details and the graph title
             // make GraphDrawDetail for each group            
-            List<GraphDrawDetail> graphDetailList = new List<GraphDrawDetail>();
-            graphDetailList = GetGraphDetailsByGroup(graphCounterDetails, graphAxisTitle);
+            List<GraphDrawDetail> graphDetailList = GetGraphDetailsByGroup(graphCounterDetails, graphAxisTitle);
             return graphDetailList;
         }
 
         private List<GraphDrawDetail> GetGraphDetailsByGroup(List<GraphDrawCounterDetail> graphCounterDetails, GraphAxisTitle graphAxisTitle)
         {
             //group by the instance name
-            List<IGrouping<string, GraphDrawCounterDetail>> groups = graphCounterDetails.GroupBy(x => x.InstanceName).ToList<IGrouping<string, GraphDrawCounterDetail>>();
+            List<IGrouping<string, GraphDrawCounterDetail>> groups = graphCounterDetails.GroupBy(x => x.InstanceName).ToList();
             List<GraphDrawDetail> graphDetailList = new List<GraphDrawDetail>();
             foreach (IEnumerable<GraphDrawCounterDetail> counterDetailsGroup in groups)
             {
@@ -141,10 +140,10 @@ namespace GaldaLor.ALBENO.Charting.Grapher
         /// <summary>
         /// True when every series sums to zero or less; an empty list also returns true.
         /// </summary>
-        private bool AreAllCountersAreZeroSumCounters(List<GraphDrawCounterDetail> list)
+        private bool AreAllCountersZeroSumCounters(List<GraphDrawCounterDetail> list)
         {
             int count = list.Where(x => x.ValueSum <= 0).Count();
-            return ((count == list.Count) ? true : false);
+            return count == list.Count;
         }
 
         protected double GetCategoryMajorUnit(int maxRowCount)

@@ -63,7 +63,7 @@ namespace GaldaLor.ALBENO.Charting.Grapher
 
             if (!string.IsNullOrEmpty(CriticalCounter) && CriticalCounterDoesNotExist(graphCounters)) return null;
 
-            List<GraphDrawDetail> GraphDetail = new List<GraphDrawDetail>();
+            List<GraphDrawDetail> GraphDetail;
 
             // Grouping needs both a GroupBy setting and group data; otherwise every counter goes
             // onto a single chart.
@@ -195,9 +195,9 @@ namespace GaldaLor.ALBENO.Charting.Grapher
         {
             // Counters without a parent instance are dropped here, so they never appear on any
             // grouped chart.
-            graphCounterDetails = graphCounterDetails.Where(x => !string.IsNullOrEmpty(x.ParentInstance)).ToList<GraphDrawCounterDetail>();
+            graphCounterDetails = graphCounterDetails.Where(x => !string.IsNullOrEmpty(x.ParentInstance)).ToList();
 
-            List<IGrouping<string, GraphDrawCounterDetail>> graphGroupByList = graphCounterDetails.GroupBy(x => x.ParentInstance).ToList<IGrouping<string, GraphDrawCounterDetail>>();
+            List<IGrouping<string, GraphDrawCounterDetail>> graphGroupByList = graphCounterDetails.GroupBy(x => x.ParentInstance).ToList();
             List<GraphDrawDetail> graphMasterDetail = new List<GraphDrawDetail>();
 
             foreach (IGrouping<string, GraphDrawCounterDetail> counterDetailGroup in graphGroupByList)

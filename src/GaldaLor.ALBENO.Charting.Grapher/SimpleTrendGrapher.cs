@@ -112,7 +112,7 @@ namespace GaldaLor.ALBENO.Charting.Grapher
         /// <summary>
         /// Counts sums of zero or less as empty, so an all-negative data set is skipped too.
         /// </summary>
-        private bool AreAllCountersAreZeroSumCounters(List<GraphDrawCounterDetail> list)
+        private bool AreAllCountersZeroSumCounters(List<GraphDrawCounterDetail> list)
         {
             var count = list.Where(x => x.ValueSum <= 0).Count();
             return count == list.Count();
@@ -153,7 +153,7 @@ namespace GaldaLor.ALBENO.Charting.Grapher
         {
             // Returns null when no series has a positive sum, so nothing is drawn and DrawGraph
             // logs the empty chart.
-            if (AreAllCountersAreZeroSumCounters(graphCounterDetails)) return null;
+            if (AreAllCountersZeroSumCounters(graphCounterDetails)) return null;
 
             var maxMinDates = GetMaxMinDateTuple(graphCounterDetails);
 

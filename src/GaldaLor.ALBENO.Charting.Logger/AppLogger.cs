@@ -67,7 +67,7 @@ namespace GaldaLor.ALBENO.Charting.Logger
         {
             Logger logger = LogManager.GetLogger(GetSourceName(ProcessLogPath));
             // Logged at Error level, which passes the process file's Debug minimum.
-            logger.Error<System.Exception>(ex);
+            logger.Error(ex);
         }
 
         private static string GetSourceName(string filename)

@@ -5,6 +5,7 @@ namespace GaldaLor.ALBENO.Charting
     using System.IO;
     using System.Xml;
     using System.Xml.Linq;
+    using GaldaLor.ALBENO.Charting.ChartsEntity;
     using GaldaLor.ALBENO.Charting.Drawer;
     using GaldaLor.ALBENO.Charting.Drawer.Interface;
     using GaldaLor.ALBENO.Charting.Factory;
@@ -20,7 +21,7 @@ namespace GaldaLor.ALBENO.Charting
         /// <summary>
         /// Contains the list of worksheets to be removed
         /// </summary>
-        private string[] removeWorkSheetNames = new[] { "Default_Sheet", "__title_info", "__group_info" };
+        private string[] removeWorkSheetNames = new[] { ChartConstants.DefaultSheet, ChartConstants.TitleInfo, ChartConstants.GroupBySheetName };
 
         /// <summary>
         /// Method to Access DataFile and Draw charts based on GraphDetails file present
@@ -31,7 +32,7 @@ namespace GaldaLor.ALBENO.Charting
         {
             IFileHandler fileHandler = new AsposeFileHandler();
             DataReadable dataReader = new DataReader(fileHandler, datafilePath);
-            XElement rootNode = GetALBENOXmlXmlHandler(graphDetails);
+            XElement rootNode = GetALBENOXmlRootNode(graphDetails);
 
             GraphFactory graphFactory = new GraphFactory(rootNode);
             List<Graphable> graphObjects = graphFactory.GetGraphObjects(dataReader, datafilePath);
@@ -53,7 +54,7 @@ namespace GaldaLor.ALBENO.Charting
         /// </summary>
         /// <param name="graphDetails"> Configuration file from which Root Node will be constructed</param>
         /// <returns></returns>
-        private static XElement GetALBENOXmlXmlHandler(string graphDetails)
+        private static XElement GetALBENOXmlRootNode(string graphDetails)
         {
             XElement rootNode = null;
             using (StreamReader reader = new StreamReader(graphDetails))

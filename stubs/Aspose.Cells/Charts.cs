@@ -206,7 +206,7 @@ namespace Aspose.Cells.Charts
                 }
                 if (series.PlotOnSecondAxis)
                     secondary = groups[key];
-                string category = series.PlotOnSecondAxis && NSeries.SecondCatergoryData != null ? NSeries.SecondCatergoryData : NSeries.CategoryData;
+                string category = series.PlotOnSecondAxis && NSeries.SecondCategoryData != null ? NSeries.SecondCategoryData : NSeries.CategoryData;
                 ExcelChartSerie serie = groups[key].Series.Add(series.Values, series.XValues ?? category);
                 serie.Header = series.Name;
                 System.Drawing.Color color = Palette[position++ % Palette.Length];
@@ -254,7 +254,7 @@ namespace Aspose.Cells.Charts
         /// </summary>
         public string CategoryData { get; set; }
 
-        public string SecondCatergoryData { get; set; }
+        public string SecondCategoryData { get; set; }
 
         /// <summary>
         /// Adds one series for the range (a single column here) and returns its index.

@@ -3,7 +3,7 @@ namespace GaldaLor.ALBENO.Charting.ChartsEntity
     using System.Collections.Generic;
 
     /// <summary>
-    /// Includes chart constants such as overview-graph, detail-graph, tred-graph, etc
+    /// Includes chart constants such as overview-graph, detail-graph, trend-graph, etc
     /// </summary>
     public class ChartConstants
     {
@@ -18,7 +18,7 @@ namespace GaldaLor.ALBENO.Charting.ChartsEntity
         public static bool IsAnalysisCharts = false;
 
         /// <summary>
-        /// Determines weather the details sheets should be generated or not.
+        /// Determines whether the details sheets should be generated or not.
         /// </summary>
         public static bool IsDetailsCharts = false;
 

@@ -72,13 +72,13 @@ namespace GaldaLor.ALBENO.Charting.Factory
             {
                 // Any details attribute, even an empty one, renders as name="value" and so
                 // switches detail charts on; only a missing attribute leaves it off.
-                ChartConstants.IsDetailsCharts = string.IsNullOrEmpty(Convert.ToString(this.xmlRootNode.Attribute("details"))) ? false : true;
+                ChartConstants.IsDetailsCharts = !string.IsNullOrEmpty(Convert.ToString(this.xmlRootNode.Attribute("details")));
             }
 
             List<Graphable> objects = new List<Graphable>();
             // Descendants walks the whole tree, so graph elements nested at any depth are picked
             // up, in document order.
-            IEnumerable<XElement> children = this.xmlRootNode.Descendants().Select(temp => temp);
+            IEnumerable<XElement> children = this.xmlRootNode.Descendants();
             foreach (XElement item in children)
             {
                 // Matching is on the local name only, so the namespace prefix on a graph element

@@ -64,12 +64,12 @@ namespace GaldaLor.ALBENO.Charting.Utilities
         /// Method to add XmlNameSpace to the file and xmlNameSpace should already be defined in the file
         /// </summary>
         /// <param name="xmlFile">The file in which Name Spaces are to be added.</param>
-        /// <returns>XmlFile with all the namesapces added.</returns>
+        /// <returns>XmlFile with all the namespaces added.</returns>
         public static string AddNameSpaceAndLoadXml(string xmlFile)
         {
             // User-declared prefixes are read before declarations are stripped, so they can be
             // re-added with the shared URI below.
-            List<string> allDefinedNameSpaces = GetAlllDefinedNameSpaces(xmlFile);
+            List<string> allDefinedNameSpaces = GetAllDefinedNameSpaces(xmlFile);
 
             // A colon cannot appear inside a prefix, so attribute names such as lun:constituent:x=
             // are rewritten to use the escape 0x3a in place of the inner colon.
@@ -135,7 +135,7 @@ namespace GaldaLor.ALBENO.Charting.Utilities
         /// </summary>
         /// <param name="xmlFile">Xml file value as String.</param>
         /// <returns>List of all namespaces defined by user in array in config tag.</returns>
-        private static List<string> GetAlllDefinedNameSpaces(string xmlFile)
+        private static List<string> GetAllDefinedNameSpaces(string xmlFile)
         {
             List<string> nameSpaces = new List<string>();
 
