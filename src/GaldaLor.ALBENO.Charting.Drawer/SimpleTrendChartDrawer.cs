@@ -15,12 +15,6 @@ namespace GaldaLor.ALBENO.Charting.Drawer
     /// </summary>
     public class SimpleTrendChartDrawer : ChartDrawer 
     {
-        /// <summary>
-        /// Static, so any contents are shared by all instances for the life of the process.
-        /// </summary>
-        static Dictionary<string, int> workSheetNames = new Dictionary<string, int>();
-        private string outputFilePath;
-
         public SimpleTrendChartDrawer(string outputFilePath) : base(outputFilePath) { }
 
 

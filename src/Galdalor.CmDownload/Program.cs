@@ -5,8 +5,6 @@ namespace Galdalor.CmDownload
 {
     public class CmDownload
     {
-        static ConsoleCancelEventHandler cd;
-
         public static void Main(string[] args)
         {
            // Ctrl+C is taken over so the process exits with code 1 at once instead of the default

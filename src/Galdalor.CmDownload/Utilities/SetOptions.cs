@@ -11,7 +11,6 @@ namespace Galdalor.CmDownload.Utilities
      public class SetOptions
      {
          private Dictionary<string, string> parameters; 
-         private List<string> args;
 
          private String[] parameterNames = new[] { Constants.CmDownloadConst.ParamFiler, Constants.CmDownloadConst.ParamSerial, Constants.CmDownloadConst.ParamCommand, Constants.CmDownloadConst.ParamDirSerial, Constants.CmDownloadConst.ParamZip, Constants.CmDownloadConst.ParamWeeks, Constants.CmDownloadConst.ParamHelp, Constants.CmDownloadConst.ParamVersion};
 
