@@ -24,7 +24,7 @@ namespace Galdalor.ToolUpdater
             {
                 // The checks run cheapest first: network state, then whether the description
                 // answers at all, and only then the full download and parse.
-                CheckInternetConnectionAvailablity();
+                CheckInternetConnectionAvailability();
                 CheckForAvailabilityOfUpdateMetadataXml(application);
                 Console.WriteLine(String.Format("Checking for available {0} updates", application.ApplicationID));
                 CheckForUpdatesFromUpdateMetaXml(application);
@@ -35,7 +35,7 @@ namespace Galdalor.ToolUpdater
             }
         }
 
-        private void CheckInternetConnectionAvailablity()
+        private void CheckInternetConnectionAvailability()
         {
             if (!UpdaterXml.IsConnectedToInternet)
             {

@@ -22,7 +22,7 @@ namespace Galdalor.ToolUpdater
         {
             get
             {
-                return toolDowloadLocation;
+                return toolDownloadLocation;
             }
         }
         public string ServerMD5
@@ -48,7 +48,7 @@ namespace Galdalor.ToolUpdater
         }
 
         private Version version;
-        private Uri toolDowloadLocation;
+        private Uri toolDownloadLocation;
         private string md5;
         private string description;
         private Version minVersion;
@@ -56,7 +56,7 @@ namespace Galdalor.ToolUpdater
         internal UpdaterXml(Version version, Uri uri, string md5, string description, Version minVersion)
         {
             this.version = version;
-            this.toolDowloadLocation = uri;
+            this.toolDownloadLocation = uri;
             this.md5 = md5;
             this.description = description;
             this.minVersion = minVersion;
