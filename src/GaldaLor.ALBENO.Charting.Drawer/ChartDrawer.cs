@@ -208,9 +208,9 @@ namespace GaldaLor.ALBENO.Charting.Drawer
             // "Sheet!B7:B432"), then adds the header row so the check box is linked to that
             // column's flag cell.
             var match = Regex.Matches(counterDetail.DataRange, @"(^.*?![a-z]+?)\d", RegexOptions.IgnoreCase)[0];
-            string columnNumber = match.Groups[1].Value;
-            columnNumber += checkBoxHeaderCellRowNumber;
-            checkBox.LinkedCell = columnNumber;
+            string linkedCell = match.Groups[1].Value;
+            linkedCell += checkBoxHeaderCellRowNumber;
+            checkBox.LinkedCell = linkedCell;
         }
 
         public virtual void ModifySeriesToNamedRange(Series series, GraphDrawCounterDetail counterDetail,

@@ -243,12 +243,12 @@ namespace GaldaLor.ALBENO.Charting.Drawer
         /// The format is chosen from the first non-empty cell from row 2 down; an empty column
         /// gives an empty format.
         /// </summary>
-        private string GetValueAxisFormat(string columnIndex, int maxRowCount)
+        private string GetValueAxisFormat(string columnName, int maxRowCount)
         {
             string axisFormat = string.Empty;
-            for (int rowCount = 2; rowCount <= maxRowCount; rowCount++)
+            for (int rowIndex = 2; rowIndex <= maxRowCount; rowIndex++)
             {
-                string data = fileHandler.GetDataValueByColumnName(columnIndex, rowCount);
+                string data = fileHandler.GetDataValueByColumnName(columnName, rowIndex);
                 if (!string.IsNullOrEmpty(data))
                 {
                     axisFormat = GetAxisFormat(data);

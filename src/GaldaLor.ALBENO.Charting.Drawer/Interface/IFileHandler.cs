@@ -27,7 +27,7 @@ namespace GaldaLor.ALBENO.Charting.Drawer.Interface
         DateTime GetMaxDate(int rowCount);
         double GetMajorUnit(int rowCount);
         string GetDataValue(int row, int column);
-        string GetDataValueByColumnName(string row, int column);
+        string GetDataValueByColumnName(string columnName, int rowIndex);
         string GetColumnNameByIndex(int index);
         double GetColumnValueSum(string columnName, int maxRowCount);
         void SaveFile(string outputFilePath);
